@@ -1,0 +1,26 @@
+using Allabex.MCUB.Core;
+using System.Collections.Generic;
+
+namespace Allabex.MCUB.Models
+{
+    public class Diagram
+    {
+        public string Title { get; set; }
+        public string ContainerName { get; set; }
+
+        public List<DiagramTable> Data { get; set; }
+
+        public string ColumnColor { get; set; }
+
+        public string AxisXTitle { get; set; }
+        public string AxisYTitle { get; set; }
+
+        public string AxisYoffset { get; set; }
+
+        public Diagram()
+        {
+            Data = new List<DiagramTable>();
+        }
+
+    }
+}
