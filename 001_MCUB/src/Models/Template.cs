@@ -52,4 +52,20 @@ namespace Allabex.MCUB.Models
             return null;
         }
     }
+
+    /// <summary>
+    /// Список шаблонов страниц: ид шаблона => название
+    /// </summary>
+    public class TemplateList
+    {
+        public Dictionary<int, string> ListTemplates { get; private set; }
+
+        public TemplateList()
+        {
+            ListTemplates = new Dictionary<int, string>();
+            DataSet ds = SqlCommon.ExecuteDataSet("SELECT id, name FROM mcub_templates ORDER BY id");
+            foreach (DataRow dr in ds.Tables[0].Rows)
+                ListTemplates[(int)dr["id"]] = dr["name"] as string;
+        }
+    }
 }

@@ -86,9 +86,9 @@ namespace Allabex.MCUB.Core
 			if (string.IsNullOrEmpty(BaseAppPath) || BaseAppPath[BaseAppPath.Length - 1] != '/')
 				BaseAppPath += '/';
 			BaseDir = HttpContext.Current.Server.MapPath("~");
-			// Гарантия, что корневой каталог кончается на "\"
-			if (string.IsNullOrEmpty(BaseDir) || BaseDir[BaseDir.Length - 1] != '\\')
-				BaseDir += '\\';
+			// Гарантия, что корневой каталог кончается на "/"
+			if (string.IsNullOrEmpty(BaseDir) || BaseDir[BaseDir.Length - 1] != '/')
+				BaseDir += '/';
 			// Телефон из iPhone ?
 			if (HttpContext.Current.Request.UserAgent != null)
 				IsIPhone = HttpContext.Current.Request.UserAgent.IndexOf("iPhone", StringComparison.Ordinal) > 0;

@@ -1,4 +1,4 @@
-using Base;
+using static Allabex.MCUB.Base;
 using Allabex.WCF.Common;
 using Allabex.WCF.UploadService.Client;
 using Allabex.WCF.UploadService.Common;
@@ -66,7 +66,7 @@ namespace Allabex.MCUB.Core
         {
             List<UploadFileInfo> list = new List<UploadFileInfo>();
 
-            string virtDownLoadUrl = string.Format("UPLOADS_GATE\\FROM_SERVICE\\{0}{1}", HttpContext.Current.Session.SessionID, DateTime.Now.Ticks);
+            string virtDownLoadUrl = string.Format("UPLOADS_GATE/FROM_SERVICE/{0}{1}", HttpContext.Current.Session.SessionID, DateTime.Now.Ticks);
             string oldDownLoadPath = PathProvider.MapPhisical(virtDownLoadUrl);
             string downLoadUrl = string.Format("{0}{1}", Vars.BaseAppPath, virtDownLoadUrl);
 
@@ -94,7 +94,7 @@ namespace Allabex.MCUB.Core
                         }
 
                         /// Копируем файл с сервиса в локальную папку
-                        string destFilePath = string.Format("{0}\\{1}", oldDownLoadPath, relFilePath);
+                        string destFilePath = string.Format("{0}/{1}", oldDownLoadPath, relFilePath);
                         bool res = service.DownloadFile(relFilePath, destFilePath, true, false);
                         if (!res)
                         {
@@ -113,7 +113,7 @@ namespace Allabex.MCUB.Core
 
                         UploadFileInfo info = new UploadFileInfo();
                         info.FileInfo = ti;
-                        info.Url = string.Format("{0}\\{1}", downLoadUrl, relFilePath).Replace("\\", "/");
+                        info.Url = string.Format("{0}/{1}", downLoadUrl, relFilePath).Replace("\\", "/");
                         info.FilePath = destFilePath;
 
                         list.Add(info);

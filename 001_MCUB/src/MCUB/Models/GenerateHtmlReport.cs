@@ -46,7 +46,7 @@ namespace Allabex.MCUB.Core
 			string path = rm.PathToCashedFile;
 			if (string.IsNullOrEmpty(path))
 			{
-				path = rm.PhisPath + "\\" + rm.NameFile + ".files\\Sheet_1_1.htm";
+				path = rm.PhisPath + "/" + rm.NameFile + ".files/Sheet_1_1.htm";
 			}
 			FileInfo fileinfo = new FileInfo(path);
 			#endregion загрузка из кэша

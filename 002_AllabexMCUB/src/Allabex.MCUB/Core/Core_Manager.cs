@@ -10,7 +10,7 @@ namespace Allabex.MCUB.Core
             if(dt==null)
             {
                 DataSet cpRows = new DataSet();
-                cpRows.ReadXml(Base.Vars.BaseDir + "Data\\ControlPanelRows.xml");
+                cpRows.ReadXml(Base.Vars.BaseDir + "Data/ControlPanelRows.xml");
 
                 if (cpRows != null && cpRows.Tables.Count == 1)
                 {

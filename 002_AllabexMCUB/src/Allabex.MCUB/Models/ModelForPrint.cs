@@ -33,12 +33,12 @@ namespace Allabex.MCUB.Models
 					if (res == "0")
 					{
 						SqlCommon.ExecuteNonQuery(string.Format(@"insert into mcubReportCashe(LinkRep,Server,Base,Date,Path)values('{0}','{1}','{2}','{3}','{4}')",
-                                EscapeSql(LinkReport), EscapeSql(Server==null ? "null":Server), EscapeSql(Database==null ? "null": Database), EscapeSql(DateReport), EscapeSql(m_path.Replace(VirtPath, PhisPath).Replace("/", "\\"))));
+                                EscapeSql(LinkReport), EscapeSql(Server==null ? "null":Server), EscapeSql(Database==null ? "null": Database), EscapeSql(DateReport), EscapeSql(m_path.Replace(VirtPath, PhisPath).Replace("\\", "/"))));
 					}
 					else
 					{
 						SqlCommon.ExecuteNonQuery(string.Format(@"update mcubReportCashe set LinkRep='{0}',Server='{1}',Base='{2}',Date='{3}',Path='{4}' where LinkRep='{0}' and Server='{1}' and Base='{2}' and Date='{3}'",
-                                EscapeSql(LinkReport), EscapeSql(Server==null ? "null" : Server), EscapeSql(Database==null? "null" : Database), EscapeSql(DateReport), EscapeSql(m_path.Replace(VirtPath, PhisPath).Replace("/", "\\"))));
+                                EscapeSql(LinkReport), EscapeSql(Server==null ? "null" : Server), EscapeSql(Database==null? "null" : Database), EscapeSql(DateReport), EscapeSql(m_path.Replace(VirtPath, PhisPath).Replace("\\", "/"))));
 					}
 				}
 			}
@@ -94,9 +94,9 @@ namespace Allabex.MCUB.Models
 			{
 				try
 				{
-                    Logger.Debug("Получение шаблона из файла " + Base.Vars.ReportDir.Trim('\\') + "\\" + TemplateName);
+                    Logger.Debug("Получение шаблона из файла " + Base.Vars.ReportDir.Trim('\\') + "/" + TemplateName);
 					Allabex.CellConvert.CellConvert c = new Allabex.CellConvert.CellConvert();
-                    Template = c.ConvertToDataSet(Base.Vars.ReportDir.TrimEnd('\\') + "\\" + TemplateName, true);
+                    Template = c.ConvertToDataSet(Base.Vars.ReportDir.TrimEnd('\\') + "/" + TemplateName, true);
 					if (Template == null)
 					{
 						Logger.Error(String.Format("Не удалось конвертировать шаблон. Число ошибок: {0}. Ошибки: {1}",
@@ -105,7 +105,7 @@ namespace Allabex.MCUB.Models
 				}
 				catch (Exception ex)
 				{
-                    Logger.Error(String.Format("Ошибка при чтении шаблона из файла {0} в датасет", Base.Vars.ReportDir.Trim('\\') + "\\" + TemplateName), ex);
+                    Logger.Error(String.Format("Ошибка при чтении шаблона из файла {0} в датасет", Base.Vars.ReportDir.Trim('\\') + "/" + TemplateName), ex);
 					throw ex;
 				}
 			}

@@ -14,7 +14,7 @@ namespace Allabex.MCUB.Core
     /// <returns></returns>
     public static string RepGenCashe()
     {
-      string folder = string.Format( "{0}\\TEMP\\RepGenCashe",MapPhisical( "TEMP" ) );
+      string folder = string.Format( "{0}/TEMP/RepGenCashe",MapPhisical( "TEMP" ) );
       try
       {
         if ( !Directory.Exists( folder ) )
@@ -35,7 +35,7 @@ namespace Allabex.MCUB.Core
     /// <returns></returns>
     public static string MapCommonPhisical( string subFolder )
     {
-      string folder = string.Format( "{0}\\{1}", MapPhisical( "TEMP" ), subFolder );
+      string folder = string.Format( "{0}/{1}", MapPhisical( "TEMP" ), subFolder );
       try
       {
         if ( !Directory.Exists( folder ) )
@@ -56,7 +56,7 @@ namespace Allabex.MCUB.Core
     /// <returns></returns>
     public static string MapCommonVirtual( string subFolder )
     {
-      string folder = string.Format( "{0}\\{1}", MapPhisical( "TEMP" ), subFolder );
+      string folder = string.Format( "{0}/{1}", MapPhisical( "TEMP" ), subFolder );
       try
       {
         if ( !Directory.Exists( folder ) )
@@ -95,9 +95,9 @@ namespace Allabex.MCUB.Core
     public static string MapPhisicalRepGen( bool Excel, string link )
     {
       string subdir="";
-      if ( Excel ) subdir="Excel\\";
+      if ( Excel ) subdir="Excel/";
       if ( !string.IsNullOrEmpty(link) ) subdir+= link;
-      string folder = MapPhisical(string.Format("TEMP\\Report\\{0}",subdir));
+      string folder = MapPhisical(string.Format("TEMP/Report/{0}",subdir));
       try
       {
         if ( !Directory.Exists( folder ) )

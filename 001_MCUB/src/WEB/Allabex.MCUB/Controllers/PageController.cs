@@ -85,7 +85,7 @@ namespace Allabex.MCUB.Controllers {
                 // для обычных файлов
                 try {
                     if (fi.Exists) {
-                        fi.CopyTo(PathProvider.MapCommonPhisical("ReportFromMap") + "\\" + fi.Name, true);
+                        fi.CopyTo(PathProvider.MapCommonPhisical("ReportFromMap") + "/" + fi.Name, true);
                         result = PathProvider.MapCommonVirtual("ReportFromMap") + "/" + fi.Name;
                     } else {
                         Logger.Error(String.Format("Файл {0} отсутствует.", basePath));
@@ -93,7 +93,7 @@ namespace Allabex.MCUB.Controllers {
                     }
                 } catch (Exception ex) {
                     result = "";
-                    Logger.Error(String.Format("Ошибка копирования файла. Исходный путь:{0}. Результирующая папка:{1}", fi.FullName, PathProvider.MapCommonPhisical("ReportFromMap") + "\\" + fi.Name), ex);
+                    Logger.Error(String.Format("Ошибка копирования файла. Исходный путь:{0}. Результирующая папка:{1}", fi.FullName, PathProvider.MapCommonPhisical("ReportFromMap") + "/" + fi.Name), ex);
                     throw ex;
                 }
                 return result;
@@ -128,7 +128,7 @@ namespace Allabex.MCUB.Controllers {
 
             dt = dt2.AddDays(-1);
 
-            dir = dir + "\\" + color + "\\" + CustomDateTime.ConvertToYMD(dt) + "\\";
+            dir = dir + "/" + color + "/" + CustomDateTime.ConvertToYMD(dt) + "/";
             Logger.Debug("Получение пути.Путь полный=" + dir);
 
             string path = basePath;
@@ -140,13 +140,13 @@ namespace Allabex.MCUB.Controllers {
                 Logger.Debug("Получение пути.Файл по пути: " + result + "отсутствует.Ищем в предыдущих папках");
                 DirectoryInfo[] di = null;
 
-                DirectoryInfo d = new DirectoryInfo(prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "\\" + color);
+                DirectoryInfo d = new DirectoryInfo(prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "/" + color);
                 if (!d.Exists) return "";
                 di = d.GetDirectories();
 
                 string te = "";
                 foreach (DirectoryInfo dio in di) {
-                    fi = new FileInfo(dio.FullName + "\\" + path);
+                    fi = new FileInfo(dio.FullName + "/" + path);
                     if (fi.Exists
                         && String.Compare(dio.Name, te) > 0
                         && String.Compare(dio.Name, CustomDateTime.ConvertToYMD(dt)) <= 0
@@ -154,7 +154,7 @@ namespace Allabex.MCUB.Controllers {
                 }
 
                 if (te != "") {
-                    dir = prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "\\" + color + "\\" + te + "\\";
+                    dir = prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "/" + color + "/" + te + "/";
                     result = dir + path;
                     fi = new FileInfo(result);
                 } else {
@@ -163,11 +163,11 @@ namespace Allabex.MCUB.Controllers {
             }
 
             try {
-                fi.CopyTo(PathProvider.MapCommonPhisical("ReportFromMap") + "\\" + path, true);
+                fi.CopyTo(PathProvider.MapCommonPhisical("ReportFromMap") + "/" + path, true);
                 result = PathProvider.MapCommonVirtual("ReportFromMap") + "/" + path;
             } catch (Exception ex) {
                 result = "";
-                Logger.Error(String.Format("Ошибка копирования отчета ADE. Исходный путь:{0}. Результирующая папка:{1}", fi.FullName, PathProvider.MapPhisical("ReportFromMap") + "\\" + path), ex);
+                Logger.Error(String.Format("Ошибка копирования отчета ADE. Исходный путь:{0}. Результирующая папка:{1}", fi.FullName, PathProvider.MapPhisical("ReportFromMap") + "/" + path), ex);
             }
             return result;
         }

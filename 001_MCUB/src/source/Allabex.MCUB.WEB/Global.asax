@@ -1,0 +1,1 @@
+<%@ Application Inherits="Allabex.MCUB.MvcApplication" Language="C#" %>
