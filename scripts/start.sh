@@ -1,11 +1,14 @@
 #!/usr/bin/env bash
-# Собирает сайт и запускает его: fastcgi-mono-server4 (127.0.0.1:9000) за nginx (http://127.0.0.1:8080).
+# Собирает и запускает заглушку SQL Server (127.0.0.1:14330) и сайт:
+# fastcgi-mono-server4 (127.0.0.1:9000) за nginx (http://127.0.0.1:8080).
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 web=$root/001_MCUB/src/source/Allabex.MCUB.WEB
 run=$root/run
 mkdir -p "$run/tmp" "$run/nginx/logs"
 
+sql=$root/stubs/SqlServer
+dotnet build "$sql/SqlServer.csproj" -nologo -v q -o "$run/sqlserver"
 dotnet build "$web/Allabex.MCUB.WEB.csproj" -nologo -v q
 
 wait_port() {
@@ -16,6 +19,10 @@ wait_port() {
 	echo "порт $1 не открылся" >&2
 	return 1
 }
+
+nohup dotnet "$run/sqlserver/SqlServer.dll" 14330 "$web/App_Data/mcub.sql" "$sql/bks.sql" > "$run/sqlserver.log" 2>&1 &
+echo $! > "$run/sqlserver.pid"
+wait_port 14330
 
 TMPDIR=$run/tmp nohup fastcgi-mono-server4 --applications=/:"$web" --socket=tcp:127.0.0.1:9000 \
 	> "$run/fastcgi.log" 2>&1 &

@@ -36,5 +36,28 @@ namespace Mcub.Tests
             Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
             Assert.Equal("/Login?err=badsess", Site.Location(response));
         }
+    
+        [Fact]
+        public void GoodLoginLandsOnMainPageAndIsRemembered()
+        {
+            using var site = new Site();
+            var response = site.SignIn();
+            Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+            Assert.Equal("/", Site.Location(response));
+            Assert.Equal("budget", site.Cookies.GetCookies(new Uri(Site.Url))["mcub_loginname"]?.Value);
+            Assert.Contains("<h2 id=\"menuTitle\">Главная</h2>", site.GetText("/"));
+            Assert.Contains("value=\"budget\"", site.GetText("/Login"));
+        }
+
+        [Theory]
+        [InlineData("", "budget", "Имя пользователя не должно быть пустым")]
+        [InlineData("budget", "wrong", "Имя пользователя или пароль введены неверно.")]
+        public void BadLoginShowsMessageOnForm(string user, string password, string message)
+        {
+            using var site = new Site();
+            var response = site.SignIn(user, password);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains(message, response.Content.ReadAsStringAsync().Result);
+        }
     }
 }

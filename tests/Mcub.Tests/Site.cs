@@ -31,6 +31,10 @@ namespace Mcub.Tests
         public HttpResponseMessage Post(string path, params (string, string)[] form) =>
             http.PostAsync(path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))).Result;
 
+        /// <summary>Вход под пользователем заглушки базы (stubs/SqlServer/bks.sql)</summary>
+        public HttpResponseMessage SignIn(string user = "budget", string password = "budget") =>
+            Post("/Login", ("user", user), ("password", password), ("ScrWidth", "1024"), ("ScrHeight", "768"));
+
         public static string Location(HttpResponseMessage response) => response.Headers.Location?.OriginalString;
 
         public void Dispose() => http.Dispose();

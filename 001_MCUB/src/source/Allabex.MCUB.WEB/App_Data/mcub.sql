@@ -1,0 +1,21 @@
+-- Собственные таблицы МЦУБ в базе системы «Бюджет» и строки, без которых приложение не стартует
+create table mcub_templates (id int identity(1,1), name varchar(255))
+create table mcub_container (id int identity(1,1), template_id int, orders int, width int)
+create table mcub_menu (id int identity(1,1), title varchar(255), is_folder bit, parent int, orders int, img varchar(255), template_id int)
+create table mcub_modules (id int identity(1,1), title varchar(255), height int, menu_id int, orders int, container_id int, value varchar(255))
+create table mcub_module_elements (id int identity(1,1), title varchar(255), type int, module_id int, orders int,
+	server varchar(100), db varchar(100), height int, width int, value text)
+create table mcub_parameters ([key] varchar(100), [value] varchar(255))
+create table mcub_favorites (id int identity(1,1), user_id int, menu_id int, orders int)
+create table mcub_user_params ([user_id] int, [key] varchar(100), [value] varchar(255))
+create table mcubDocFields (docCode varchar(30), Field varchar(100))
+create table mcubReportCashe (LinkRep varchar(30), Server varchar(100), Base varchar(100), Date varchar(8), Path varchar(500))
+GO
+insert into mcub_templates (name) values ('Две колонки')
+insert into mcub_templates (name) values ('Одна колонка')
+insert into mcub_container (template_id, orders, width) values (1, 1, 50)
+insert into mcub_container (template_id, orders, width) values (1, 2, 50)
+insert into mcub_container (template_id, orders, width) values (2, 1, 100)
+insert into mcub_menu (title, is_folder, parent, orders, img, template_id) values ('Главная', 0, 0, 1, '', 1)
+insert into mcub_parameters ([key], [value]) values ('MainMenu', '1')
+insert into mcub_parameters ([key], [value]) values ('ControlPanelType', '0')
