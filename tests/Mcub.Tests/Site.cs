@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +35,32 @@ namespace Mcub.Tests
         /// <summary>Вход под пользователем заглушки базы (stubs/SqlServer/bks.sql)</summary>
         public HttpResponseMessage SignIn(string user = "budget", string password = "budget") =>
             Post("/Login", ("user", user), ("password", password), ("ScrWidth", "1024"), ("ScrHeight", "768"));
+
+        /// <summary>Ответ JSON действия сайта</summary>
+        public JsonElement Json(string path) => JsonDocument.Parse(GetText(path)).RootElement;
+
+        static string Q(string value) => Uri.EscapeDataString(value);
+
+        /// <summary>Страница меню (не папка) с шаблоном template, созданная через действия администратора</summary>
+        public int CreatePage(string title, int template = 1)
+        {
+            int id = int.Parse(Json("/Ajax/CreateMenuItem?nodeName=" + Q(title)).GetString());
+            Json($"/Ajax/SaveMenuItem?id={id}&name={Q(title)}&isFolder=false&ico=&templID={template}");
+            return id;
+        }
+
+        public int CreateModule(string title, int menuId, int containerId) =>
+            int.Parse(Json($"/Ajax/CreateModule?moduleName={Q(title)}&contID={containerId}&menuID={menuId}").GetString());
+
+        public int CreateElement(string title, int moduleId, int type, string value, string server = "", string db = "")
+        {
+            int id = int.Parse(Json($"/Ajax/CreateElement?elemName={Q(title)}&moduleID={moduleId}").GetString());
+            Post("/Ajax/SaveElement", ("id", id.ToString()), ("name", title), ("type", type.ToString()), ("height", "0"), ("width", "0"),
+                ("serv", server), ("db", db), ("value", value)).EnsureSuccessStatusCode();
+            return id;
+        }
+
+        public static string Unique(string title) => title + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
         public static string Location(HttpResponseMessage response) => response.Headers.Location?.OriginalString;
 
