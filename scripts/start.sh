@@ -43,6 +43,8 @@ http {
 	server {
 		listen 127.0.0.1:8080;
 		root $web;
+		# заглушка модуля ЭЦП браузера
+		location /eds/ { alias $root/stubs/Eds/; }
 		location / {
 			fastcgi_pass 127.0.0.1:9000;
 			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Net;
 using System.Text;
 
 namespace Allabex.Core.Repmaker
@@ -51,7 +50,7 @@ namespace Allabex.Core.Repmaker
 
 			StringBuilder html = new StringBuilder();
 			html.AppendFormat("<html><head><meta http-equiv='Content-Type' content='text/html; charset=utf-8' /><title>{0}</title></head><body>{1}<h3>{0}</h3>",
-				WebUtility.HtmlEncode(HTML_settings.DocumentTitle), HTML_settings.Body_begin);
+				Encode(HTML_settings.DocumentTitle), HTML_settings.Body_begin);
 			if (data == null || data.Tables.Count == 0)
 				html.Append("<p>Нет данных</p>");
 			else
@@ -59,13 +58,13 @@ namespace Allabex.Core.Repmaker
 				{
 					html.Append("<table border='1' cellspacing='0'><tr>");
 					foreach (DataColumn col in table.Columns)
-						html.AppendFormat("<th>{0}</th>", WebUtility.HtmlEncode(col.ColumnName));
+						html.AppendFormat("<th>{0}</th>", Encode(col.ColumnName));
 					html.Append("</tr>");
 					foreach (DataRow row in table.Rows)
 					{
 						html.Append("<tr>");
 						foreach (object value in row.ItemArray)
-							html.AppendFormat("<td>{0}</td>", WebUtility.HtmlEncode(Convert.ToString(value)));
+							html.AppendFormat("<td>{0}</td>", Encode(Convert.ToString(value)));
 						html.Append("</tr>");
 					}
 					html.Append("</table>");
@@ -76,6 +75,11 @@ namespace Allabex.Core.Repmaker
 			File.WriteAllText(path, html.ToString(), Encoding.UTF8);
 			protocol.AppendLine("Сформирован " + path);
 			return new List<string> { path };
+		}
+
+		private static string Encode(string text)
+		{
+			return (text ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 		}
 
 		public string getErrorMessage(string result)

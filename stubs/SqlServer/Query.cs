@@ -295,6 +295,13 @@ namespace SqlServerStub
                 case IntegerLiteral: return (SqlType.Int, -1);
                 case StringLiteral: return (SqlType.String, -1);
                 case ParenthesisExpression p: return StaticType(p.Expression, shape);
+                case ScalarSubquery sq:
+                    try
+                    {
+                        var c = Query(sq.QueryExpression, shape).Columns[0];
+                        return (c.Type, c.Scale);
+                    }
+                    catch (SqlError) { return null; }
                 case FunctionCall fc:
                     string n = fc.FunctionName.Value.ToLowerInvariant();
                     if (fc.CallTarget != null || E.Functions.ContainsKey(n))
@@ -335,6 +342,7 @@ namespace SqlServerStub
                 case MoneyLiteral m: return decimal.Parse(m.Value.TrimStart('$'), System.Globalization.CultureInfo.InvariantCulture);
                 case RealLiteral r: return double.Parse(r.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case StringLiteral s: return s.Value;
+                case IdentifierLiteral il: return il.Value;
                 case DefaultLiteral: return null;
                 case VariableReference v:
                     return Vars.TryGetValue(v.Name, out var vr) ? vr.Value : throw new SqlError($"Must declare the scalar variable \"{v.Name}\".", 137, 15);

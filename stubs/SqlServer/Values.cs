@@ -103,7 +103,7 @@ namespace SqlServerStub
                     return v switch { bool b => b, string s => s.Trim().Equals("true", StringComparison.OrdinalIgnoreCase) || (!s.Trim().Equals("false", StringComparison.OrdinalIgnoreCase) && ParseNumber(s) != 0), _ => ToDecimal(v) != 0 };
                 case SqlType.Decimal:
                     decimal m = v is string ds ? ParseNumber(ds) : ToDecimal(v);
-                    return scale >= 0 ? Math.Round(m, scale, MidpointRounding.AwayFromZero) : m;
+                    return scale >= 0 ? decimal.Parse(Math.Round(m, scale, MidpointRounding.AwayFromZero).ToString("F" + scale, Inv), Inv) : m;
                 case SqlType.Float: return v is string fs ? (double)ParseNumber(fs) : (double)ToDecimal(v);
                 case SqlType.DateTime:
                     return v switch { DateTime d => d, string s => style == 104 ? DateTime.ParseExact(s.Trim(), "dd.MM.yyyy", Inv) : ParseDate(s), _ => new DateTime(1900, 1, 1).AddDays((double)ToDecimal(v)) };

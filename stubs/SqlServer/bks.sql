@@ -54,3 +54,163 @@ begin
 		insert into object_props (object, property, uid, value) values (@link, @prop, @uid, @value)
 end
 GO
+-- ===== Отчеты, документы, печать, первичные образы, подпись =====
+create table gate (object int, node_type varchar(50))
+create table object_var (link int, code varchar(50), name varchar(255), object int, link_self int)
+create table object_var_values (link_up int, property int, value varchar(4000))
+create table print_nastr (var int, obj varchar(50), nastr varchar(50), value varchar(255), ftype varchar(1))
+create table shabl_prop (shabl varchar(100), prop varchar(50), value varchar(255))
+create table budget_lines (kbk varchar(20), name varchar(255), [plan] decimal(18,2))
+create table budget_payments (kbk varchar(20), date datetime, summa decimal(18,2))
+create table documents (link int, object int, number varchar(20), date datetime, summa decimal(18,2), corr_name varchar(255),
+	purpose varchar(255), COPY_IMAGE int)
+create table doc_fields (doc varchar(50), code varchar(50), name varchar(255), node_type varchar(50))
+create table doc_signs (link int, signature text, ds_date datetime, uid int)
+create table sys_link (RID uniqueidentifier, link int)
+create table accstate_vars (link int, name varchar(255))
+create table primary_images (Link int, linkdoc int, PATH varchar(255), FILENAME varchar(255), DATE datetime, USERS varchar(128), sig text)
+GO
+insert into s_objects (code, name) values ('SQUERY_REPORT', 'Формула шаблона отчета')
+insert into s_objects (code, name) values ('QUERY_REPORT', 'Формула шаблона запроса')
+insert into s_objects (code, name) values ('REP_BUDGET_EXEC', 'Исполнение бюджета')
+insert into s_objects (code, name) values ('DOC_PAYORDER', 'Платежные поручения')
+insert into s_objects (code, name) values ('DOC_CONTRACT', 'Договоры')
+insert into s_objects (code, name) values ('DOCUMENTS_ACCSTATE', 'Выписки по счетам')
+insert into accstate_vars (link, name) values (80, 'Остатки по лицевым счетам учреждений')
+insert into accstate_vars (link, name) values (81, 'Остатки по счетам бюджета')
+insert into accstate_vars (link, name) values (82, 'Остатки средств во временном распоряжении')
+insert into gate (object, node_type) select link, 'NODE_DOC_SYS' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+
+-- вариант отчета: шаблон задан формулой
+insert into object_var (link, code, name, object, link_self)
+	values (1, 'VAR_BUDGET_EXEC', 'Исполнение бюджета на дату', dbo.obj_id('REP_BUDGET_EXEC'), 1)
+insert into object_var_values (link_up, property, value) values (1, dbo.obj_id('SQUERY_REPORT'), '"budget" + "_exec"')
+insert into print_nastr (var, obj, nastr, value, ftype) values (1, null, 'ORG_NAME', 'Финансовое управление', 'C')
+insert into print_nastr (var, obj, nastr, value, ftype) values (null, 'DOC_PAYORDER', 'ORG_NAME', 'Финансовое управление', 'C')
+insert into print_nastr (var, obj, nastr, value, ftype) values (null, 'DOC_CONTRACT', 'ORG_NAME', 'Финансовое управление', 'C')
+insert into shabl_prop (shabl, prop, value) values ('budget_exec.xlt', 'ORIENTATION', 'LANDSCAPE')
+insert into shabl_prop (shabl, prop, value) values ('payorder.xlt', 'ORIENTATION', 'PORTRAIT')
+
+insert into budget_lines (kbk, name, [plan]) values ('0100', 'Общегосударственные вопросы', 1200000)
+insert into budget_lines (kbk, name, [plan]) values ('0700', 'Образование', 5400000)
+insert into budget_lines (kbk, name, [plan]) values ('1000', 'Социальная политика', 800000)
+insert into budget_payments (kbk, date, summa) values ('0100', '20260115', 100000)
+insert into budget_payments (kbk, date, summa) values ('0100', '20261110', 250000)
+insert into budget_payments (kbk, date, summa) values ('0700', '20260620', 2700000)
+insert into budget_payments (kbk, date, summa) values ('1000', '20261205', 40000)
+
+-- документы: 25 платежных поручений и 2 договора; ссылки с 1001, чтобы не совпадать с вариантами отчетов
+declare @i int, @payorder int
+set @payorder = dbo.obj_id('DOC_PAYORDER')
+set @i = 1
+while @i <= 25
+begin
+	insert into documents (link, object, number, date, summa, corr_name, purpose, COPY_IMAGE)
+		values (1000 + @i, @payorder, convert(varchar, @i), dateadd(day, @i, '20261101'), 1000 * @i + 0.5,
+			case when @i % 2 = 0 then 'ООО "Ромашка"' else 'МБОУ СОШ №1' end, 'Оплата по счету ' + convert(varchar, @i),
+			case when @i <= 3 then 1 else 0 end)
+	set @i = @i + 1
+end
+insert into documents (link, object, number, date, summa, corr_name, purpose, COPY_IMAGE)
+	values (2001, dbo.obj_id('DOC_CONTRACT'), 'Д-1', '20260301', 150000, 'ООО "Ромашка"', 'Поставка учебников', 0)
+insert into documents (link, object, number, date, summa, corr_name, purpose, COPY_IMAGE)
+	values (2002, dbo.obj_id('DOC_CONTRACT'), 'Д-2', '20260405', 98000, 'ИП Иванов', 'Ремонт кровли', 0)
+insert into doc_signs (link, signature, ds_date, uid) values (1001, 'A1B2C3', '20261102', 5)
+
+insert into doc_fields (doc, code, name, node_type) select code, 'NUMBER', 'Номер', 'DOCUMENT_FIELD' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+insert into doc_fields (doc, code, name, node_type) select code, 'DATE', 'Дата', 'DOCUMENT_FIELD' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+insert into doc_fields (doc, code, name, node_type) select code, 'SUMMA', 'Сумма', 'DOCUMENT_FIELD' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+insert into doc_fields (doc, code, name, node_type) select code, 'CORR_NAME', 'Получатель', 'DOCUMENT_FIELD' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+insert into doc_fields (doc, code, name, node_type) select code, 'PURPOSE', 'Назначение', 'DOCUMENT_FIELD' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+insert into doc_fields (doc, code, name, node_type) select code, 'PRINT', 'Печать', 'DOCUMENT_ACTION' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
+
+insert into primary_images (Link, linkdoc, PATH, FILENAME, DATE, USERS, sig)
+	values (1, 1001, 'scan_1001.txt', 'Скан платежного поручения 1.txt', '20261102 10:15:00', 'budget', 'A1B2C3')
+insert into primary_images (Link, linkdoc, PATH, FILENAME, DATE, USERS, sig)
+	values (2, 1001, 'contract_1001.txt', 'Договор к поручению 1.txt', '20261102 11:00:00', 'budget', null)
+
+-- настройки печати: платежные поручения - новым способом (SQL_PRINT), договоры - старым (PRINT_SELECT_RECORDS_SQL)
+insert into object_props (object, property, uid, value) values (dbo.obj_id('DOC_PAYORDER'), 'NASTR_XL_SHABLON', null, 'payorder')
+insert into object_props (object, property, uid, value) values (dbo.obj_id('DOC_PAYORDER'), 'SQL_PRINT', null,
+	'select d.number as NUMBER, convert(varchar, d.date, 104) as DATE, d.summa as SUMMA, d.corr_name as CORR_NAME, d.purpose as PURPOSE,
+		case when exists (select * from doc_signs s where s.link = d.link) then ''Подписан ЭЦП'' else ''Отсутствует подпись.'' end as ecp
+	from documents d inner join sys_link l on l.link = d.link where l.RID = @RID order by d.number')
+insert into object_props (object, property, uid, value) values (dbo.obj_id('DOC_CONTRACT'), 'NASTR_XL_SHABLON', null, 'contract.xlt')
+insert into object_props (object, property, uid, value) values (dbo.obj_id('DOC_CONTRACT'), 'PRINT_SELECT_RECORDS_SQL', null,
+	'select d.number as NUMBER, d.corr_name as CORR_NAME, d.summa as SUMMA from documents d inner join [m.TempTable] t on t.link = d.link order by t.REC_ORDER')
+GO
+create procedure m_get_print_nastr @nVar int = null, @cObj varchar(50) = null
+as
+	select nastr, value, ftype from print_nastr where var = @nVar or obj = @cObj
+GO
+create procedure m_get_shabl_prop @cShabl varchar(100)
+as
+	select prop, value from shabl_prop where shabl = @cShabl
+GO
+-- данные варианта отчета; @cParams - строка параметров вида @dDate='ГГГГММДД'
+create procedure m_exec_squery_var @nVar varchar(20), @cGroup varchar(50), @cFilter varchar(255), @cParams varchar(255)
+as
+begin
+	declare @dDate datetime
+	set @dDate = convert(datetime, substring(@cParams, charindex('''', @cParams) + 1, 8))
+	if @nVar = '1'
+		select l.kbk as [КБК], l.name as [Наименование], l.[plan] as [План],
+			isnull((select sum(p.summa) from budget_payments p where p.kbk = l.kbk and p.date <= @dDate), 0) as [Исполнено]
+		from budget_lines l order by l.kbk
+end
+GO
+-- список объектов вида @cObjCode (при заданном @RID - только документы из sys_link)
+create procedure LIST @cObjCode varchar(50), @VariantRID uniqueidentifier = null, @RID uniqueidentifier = null
+as
+begin
+	if exists (select * from gate where object = dbo.obj_id(@cObjCode) and node_type = 'NODE_DOC_SYS')
+		select d.link, d.number as NUMBER, d.date as DATE, d.summa as SUMMA, d.corr_name as CORR_NAME, d.purpose as PURPOSE,
+			(select max(s.ds_date) from doc_signs s where s.link = d.link) as ds_date, d.COPY_IMAGE
+		from documents d
+		where d.object = dbo.obj_id(@cObjCode) and (@RID is null or exists (select * from sys_link l where l.RID = @RID and l.link = d.link))
+		order by d.date desc
+	else if @cObjCode = 'DOCUMENTS_ACCSTATE'
+		select link, name from accstate_vars order by link
+end
+GO
+create procedure neo_get_objects_list @cObj varchar(50)
+as
+	select code, name, node_type from doc_fields where doc = @cObj
+GO
+-- тексты документов для подписи
+create procedure SIGNGETTEXT @ObjCode varchar(50), @RID uniqueidentifier, @Mode varchar(10)
+as
+	select d.link, 'Документ №' + d.number + ' от ' + convert(varchar, d.date, 104) + ' на сумму ' + convert(varchar, d.summa)
+		+ ', получатель ' + d.corr_name as text
+	from documents d inner join sys_link l on l.link = d.link
+	where l.RID = @RID and d.object = dbo.obj_id(@ObjCode)
+GO
+-- сохраняет подписи из временной таблицы @cTableLinks (link, signature), пустые подписи отклоняются
+create procedure web_sign_DocsSign @cDocCode varchar(50), @cTableLinks varchar(100), @xmlLinks text = null
+as
+begin
+	declare @signed int, @total int
+	create table #signs (link int, signature text)
+	exec('insert into #signs (link, signature) select link, signature from ' + @cTableLinks)
+	set @total = @@rowcount
+	insert into doc_signs (link, signature, ds_date, uid)
+		select s.link, s.signature, getdate(), user_id() from #signs s
+		inner join documents d on d.link = s.link and d.object = dbo.obj_id(@cDocCode)
+		where isnull(convert(varchar(4000), s.signature), '') <> ''
+	set @signed = @@rowcount
+	drop table #signs
+	select '<HTML><HEAD><META HTTP-EQUIV=CONTENT-TYPE CONTENT="TEXT/HTML; CHARSET=WINDOWS-1251"></HEAD><BODY>Подписано документов: '
+		+ convert(varchar, @signed) + ' из ' + convert(varchar, @total) + '</BODY></HTML>' as htmlcode
+end
+GO
+create procedure SET_GET_PRIMARY_IMAGE @cMode varchar(20), @linkdoc int
+as
+	if @cMode = 'list'
+		select Link, PATH, FILENAME, DATE, USERS, sig from primary_images where linkdoc = @linkdoc order by DATE
+GO
+create procedure navigator_manage @cMode varchar(50)
+as
+	if @cMode = 'get_squery_user_variant'
+		select o.name as sq_n, v.name as var_n, v.code as var_code
+		from object_var v inner join s_objects o on o.link = v.object order by o.name
+GO

@@ -54,6 +54,28 @@
                 width: val('widthControl'), serv: val('servControl'), db: val('dbControl'), value: val('valueControl') }, function () { location.reload(); });
         }
 
+        // Выбор значения элемента: отчет, вид документов или выписка по счету - из списков системы Бюджет
+        var picker = { 1: 'GetAllowedReports', 4: 'GetAllowedDocuments', 6: 'GetAllowedAccStates' };
+        function admin_me_value_change(page) {
+            var action = picker[val('typeControl')];
+            if (!action) { alert('Для этого типа элемента значение вводится вручную'); return; }
+            var box = document.getElementById('dialog_select');
+            if (!document.getElementById('pickQuery'))
+                box.innerHTML = 'Поиск: <select id="pickType"><option value="Name">по названию</option><option value="Code">по коду</option></select> '
+                    + '<input type="text" id="pickQuery" /> <input type="button" value="Найти" onclick="admin_me_value_change(1)" /><div id="pickRows"></div>';
+            mcubAjax('POST', 'Dictionary/' + action, { server: val('servControl'), db: val('dbControl'), qtype: val('pickType'), query: val('pickQuery'), rp: 10, page: page || 1 },
+                function (r) {
+                    var html = '<table border="1" cellspacing="0">';
+                    for (var i = 0; i < r.rows.length; i++)
+                        html += '<tr><td><a href="javascript:pickValue(\'' + r.rows[i].id + '\')">' + r.rows[i].id + '</a></td><td>' + r.rows[i].cell.join('</td><td>') + '</td></tr>';
+                    html += '</table>';
+                    for (var p = 1; p <= Math.ceil(r.total / 10); p++)
+                        html += p == r.page ? ' <b>' + p + '</b>' : ' <a href="javascript:admin_me_value_change(' + p + ')">' + p + '</a>';
+                    document.getElementById('pickRows').innerHTML = html;
+                });
+        }
+        function pickValue(value) { document.getElementById('valueControl').value = value; }
+
         function createNode(type) {
             var name = val('newName');
             if (type == 'Menu') mcubAjax('GET', 'Ajax/CreateMenuItem', { nodeName: name }, function () { location.reload(); });

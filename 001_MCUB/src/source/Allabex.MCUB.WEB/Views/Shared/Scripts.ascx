@@ -1,4 +1,32 @@
 <%@ Control Language="C#" Inherits="System.Web.Mvc.ViewUserControl" %>
+<%-- модуль ЭЦП браузера; здесь его заменяет заглушка stubs/Eds (см. README) --%>
+<script type="text/javascript" src="<%= Url.Content("~/eds/eds-plugin.js") %>">
+    // Подписывает ЭЦП документы, отмеченные в списках документов страницы
+    function signSelectedDocuments() {
+        var frames = document.getElementsByTagName('iframe');
+        for (var i = 0; i < frames.length; i++) {
+            var match = /\/ModuleElement\/DocumentList\/(\d+)/.exec(frames[i].src);
+            if (!match) continue;
+            var frame = frames[i], links = [];
+            var checks = frame.contentWindow.document.querySelectorAll('input.docCheck:checked');
+            for (var k = 0; k < checks.length; k++) links.push(checks[k].value);
+            if (!links.length) continue;
+            if (typeof EdsPlugin == 'undefined') { alert('Не установлен модуль ЭЦП'); return; }
+            (function (frame, meid, links) {
+                mcubAjax('GET', 'Ajax/SignGetTexts', { links: links.join(','), meid: meid }, function (texts) {
+                    var signed = [], signs = [];
+                    for (var t = 0; t < texts.length; t++) { signed.push(texts[t].Key); signs.push(EdsPlugin.sign(texts[t].Value)); }
+                    mcubAjax('POST', 'Ajax/SignSetSigns', { links: signed.join(','), signs: signs.join(','), meid: meid }, function (r) {
+                        alert(r.errmsg.replace(/<[^>]*>/g, ''));
+                        frame.contentWindow.location.reload();
+                    });
+                });
+            })(frame, match[1], links);
+            return;
+        }
+        alert('Не выбраны документы для подписи');
+    }
+</script>
 <script type="text/javascript">
     var mcubRoot = '<%= Url.Content("~/") %>';
 
@@ -31,5 +59,31 @@
     // Убирает модуль с главной страницы
     function DeleteFromMain(link, moduleId) {
         mcubAjax('GET', 'Ajax/DeleteModuleFromMain', { moduleId: moduleId }, function (r) { alert(r.Message); location.reload(); });
+    }
+
+    // Подписывает ЭЦП документы, отмеченные в списках документов страницы
+    function signSelectedDocuments() {
+        var frames = document.getElementsByTagName('iframe');
+        for (var i = 0; i < frames.length; i++) {
+            var match = /\/ModuleElement\/DocumentList\/(\d+)/.exec(frames[i].src);
+            if (!match) continue;
+            var frame = frames[i], links = [];
+            var checks = frame.contentWindow.document.querySelectorAll('input.docCheck:checked');
+            for (var k = 0; k < checks.length; k++) links.push(checks[k].value);
+            if (!links.length) continue;
+            if (typeof EdsPlugin == 'undefined') { alert('Не установлен модуль ЭЦП'); return; }
+            (function (frame, meid, links) {
+                mcubAjax('GET', 'Ajax/SignGetTexts', { links: links.join(','), meid: meid }, function (texts) {
+                    var signed = [], signs = [];
+                    for (var t = 0; t < texts.length; t++) { signed.push(texts[t].Key); signs.push(EdsPlugin.sign(texts[t].Value)); }
+                    mcubAjax('POST', 'Ajax/SignSetSigns', { links: signed.join(','), signs: signs.join(','), meid: meid }, function (r) {
+                        alert(r.errmsg.replace(/<[^>]*>/g, ''));
+                        frame.contentWindow.location.reload();
+                    });
+                });
+            })(frame, match[1], links);
+            return;
+        }
+        alert('Не выбраны документы для подписи');
     }
 </script>

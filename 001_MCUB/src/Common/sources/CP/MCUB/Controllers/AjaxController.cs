@@ -554,8 +554,7 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
 		public ActionResult GetDocSources(int MenuId, int DocId)
 		{
 			//найти меню среди меню пользователя
-			var curMenu =  new Models.Menu();
-			Models.MenuItem mi = curMenu.GetMenuById(MenuId);
+			var mi = ModuleElement.ById(MenuId);
 			if (mi == null) throw new ArgumentException("Меню с таким ID не существует", "MenuId");
 
 			var sources = new DocSources(MenuId); 

@@ -1,0 +1,12 @@
+<%@ Page Language="C#" Inherits="System.Web.Mvc.ViewPage" %>
+<!DOCTYPE html>
+<html>
+<head>
+    <meta http-equiv="Content-Type" content="text/html; charset=utf-8" />
+    <title><%: ViewData["title"] %></title>
+</head>
+<body style="margin:0">
+    <h3 style="margin:4px"><%: ViewData["title"] %></h3>
+    <iframe id="printFrame" src="<%= ViewData["url"] %>" frameborder="0" style="width:100%;height:90vh"></iframe>
+</body>
+</html>

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" Inherits="System.Web.Mvc.ViewPage<Allabex.MCUB.Models.DocumentList>" %>
+<% Html.RenderPartial("DocTable", Model); %>
