@@ -6,6 +6,8 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 web=$root/001_MCUB/src/source/Allabex.MCUB.WEB
 run=$root/run
 mkdir -p "$run/tmp" "$run/nginx/logs"
+# сформированные отчеты и скачанные файлы - кэш данных прошлого запуска заглушки SQL Server
+rm -rf "$web/TEMP" "$web/UPLOADS_GATE"
 
 sql=$root/stubs/SqlServer
 dotnet build "$sql/SqlServer.csproj" -nologo -v q -o "$run/sqlserver"

@@ -60,6 +60,26 @@ namespace Mcub.Tests
             return id;
         }
 
+        /// <summary>Элемент модуля на новой странице</summary>
+        public int CreateElementOnPage(int type, string value, string pageTitle = "Страница")
+        {
+            int page = CreatePage(Unique(pageTitle));
+            return CreateElement(Unique("Элемент"), CreateModule("Модуль", page, 1), type, value);
+        }
+
+        /// <summary>Адрес src первого iframe страницы</summary>
+        public static string FrameSource(string html) =>
+            System.Text.RegularExpressions.Regex.Match(html, "<i?frame[^>]* src=[\"']([^\"']*)[\"']").Groups[1].Value;
+
+        /// <summary>Строка документа link в таблице списка документов</summary>
+        public static string DocRow(string html, string link)
+        {
+            int at = html.IndexOf($"<tr id=\"doc{link}\">");
+            return at < 0 ? null : html.Substring(at, html.IndexOf("</tr>", at) - at);
+        }
+
+        public void SetDate(string current) => GetText($"/Ajax/SetPeriodAndDate?begin=01.01.2026&end=31.12.2026&current={current}");
+
         public static string Unique(string title) => title + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
         public static string Location(HttpResponseMessage response) => response.Headers.Location?.OriginalString;
