@@ -15,7 +15,10 @@ namespace Mcub.Tests
             using var site = new Site();
             site.SignIn();
             int element = site.CreateElementOnPage(4, "DOC_PAYORDER");
-            Assert.Contains("<option value=\"DOC_PAYORDER\">Платежные поручения</option>", site.GetText("/Admin/DocumentListProperties"));
+            site.CreateElementOnPage(4, "DOC_PAYORDER");
+            // вид документов, выбранный в двух элементах, предлагается один раз
+            string properties = site.GetText("/Admin/DocumentListProperties");
+            Assert.Single(properties.Split("<option value=\"DOC_PAYORDER\">Платежные поручения</option>").Skip(1));
             Assert.True(site.Json("/Ajax/SaveDocListProps?fields=NUMBER,SUMMA,CORR_NAME&docCode=DOC_PAYORDER").GetBoolean());
             var fields = site.Json("/Dictionary/GetDocumentFields?server=&db=&docCode=DOC_PAYORDER").EnumerateArray().Select(x => x.GetString()).ToArray();
             Assert.Equal(new[] { "1", "NUMBER", "Номер", "0", "DATE", "Дата", "1", "SUMMA", "Сумма", "1", "CORR_NAME", "Получатель", "0", "PURPOSE", "Назначение" }, fields);

@@ -61,7 +61,7 @@ namespace Allabex.MCUB.Models
             {
                 foreach (DataRow r in ds.Tables[0].Rows)
                 {
-                    ret.Add(string.Format("{0}", r["value"]), string.Format("{0}", r["name"]));
+                    ret[string.Format("{0}", r["value"])] = string.Format("{0}", r["name"]);
                 }
             }
 
