@@ -171,6 +171,21 @@ begin
 		order by d.date desc
 	else if @cObjCode = 'DOCUMENTS_ACCSTATE'
 		select link, name from accstate_vars order by link
+	else if @cObjCode in ('DOCUMENTS_0512884', 'DOCUMENTS_0531775')
+	begin
+		-- параметры варианта: период и основной счет
+		declare @dBegin datetime, @dEnd datetime, @cAcc varchar(50)
+		select @dBegin = [datetime] from sys_values where RID = @VariantRID and code = '@dDateBegin'
+		select @dEnd = [datetime] from sys_values where RID = @VariantRID and code = '@dDateEnd'
+		select @cAcc = [varchar] from sys_values where RID = @VariantRID and code = '@cBaccount'
+		select r.link, r.date, r.baccount, r.bcorr, r.INCOME, r.EXPENSE, r.REST, r.RECEIPT, r.DISPOSAL
+		from rem1 r
+		where r.object = dbo.obj_id(@cObjCode)
+			and (@RID is null or exists (select * from sys_link l where l.RID = @RID and l.link = r.link))
+			and (@VariantRID is null or (r.date between @dBegin and @dEnd
+				and (isnull(@cAcc, '') = '' or exists (select * from s_account a where a.link = r.baccount and a.account = @cAcc))))
+		order by r.date
+	end
 end
 GO
 create procedure neo_get_objects_list @cObj varchar(50)
@@ -213,4 +228,194 @@ as
 	if @cMode = 'get_squery_user_variant'
 		select o.name as sq_n, v.name as var_n, v.code as var_code
 		from object_var v inner join s_objects o on o.link = v.object order by o.name
+GO
+-- ===== Выписки по счетам, контрольная панель, хранилище данных =====
+create table s_account (link int, account varchar(20), name varchar(255), baccount int, state int)
+create table s_corr (link int, sname varchar(255), name varchar(255))
+create table T_Acc_Corr (account int, corr int)
+create table T_Acc_Dict (account int, account_dict int)
+create table T_Corr_Dict (corr int, corr_dict int)
+create table refer (var int, dict varchar(50), record int)
+create table accstate_fields (var int, field_data varchar(50), title varchar(100), input_mask varchar(20), order_number int)
+create table acc_moves (account int, corr int, date datetime, number varchar(20), income decimal(18,2), outcome decimal(18,2))
+create table Sys_Control_Corr_Acc (RID uniqueidentifier, account int, baccount int, corr int)
+create table sys_values (RID uniqueidentifier, code varchar(50), [datetime] datetime, [varchar] varchar(255))
+-- документы контрольной панели (отчеты 0512884 и выписки 0531775) со значениями показателей Data/ControlPanelRows.xml
+create table rem1 (link int, object int, date datetime, baccount int, bcorr int, INCOME decimal(18,2), EXPENSE decimal(18,2),
+	REST decimal(18,2), RECEIPT decimal(18,2), DISPOSAL decimal(18,2))
+-- платежные документы, из которых сложены показатели
+create table cp_docs (rem_link int, part int, [row] int, NUMBER varchar(20), DATE datetime, SUM_CALC decimal(18,2), corr_sname varchar(255),
+	CACCOUNT varchar(20), CORR3_SNAME varchar(255), CACCOUNT3 varchar(20), cinc_list varchar(50), [exec] int)
+GO
+insert into s_objects (code, name) values ('DOCUMENTS_0512884', 'Отчеты о кассовых поступлениях и выбытиях')
+insert into s_objects (code, name) values ('DOCUMENTS_0531775', 'Выписки из лицевого счета бюджета')
+
+insert into s_account (link, account, name, baccount, state) values (1, '40204810000000000001', 'Единый счет бюджета', 1, 1)
+insert into s_account (link, account, name, baccount, state) values (2, '40204810000000000002', 'Счет средств во временном распоряжении', 2, 1)
+insert into s_account (link, account, name, baccount, state) values (3, '03231643000000001000', 'Лицевой счет школы', 1, 1)
+insert into s_account (link, account, name, baccount, state) values (4, '03231643000000002000', 'Закрытый лицевой счет', 1, 0)
+insert into s_corr (link, sname, name) values (1, 'УФК по области', 'Управление Федерального казначейства по области')
+insert into s_corr (link, sname, name) values (2, 'МБОУ СОШ №1', 'Муниципальное бюджетное общеобразовательное учреждение СОШ №1')
+insert into s_corr (link, sname, name) values (3, 'ООО "Ромашка"', 'Общество с ограниченной ответственностью "Ромашка"')
+insert into T_Acc_Corr (account, corr) values (1, 1)
+insert into T_Acc_Corr (account, corr) values (2, 1)
+insert into T_Acc_Corr (account, corr) values (3, 2)
+insert into T_Acc_Corr (account, corr) values (3, 3)
+insert into T_Acc_Corr (account, corr) values (4, 2)
+-- виды счетов и корреспондентов, которые показывает каждая выписка (accstate_vars)
+insert into T_Acc_Dict (account, account_dict) values (1, 10)
+insert into T_Acc_Dict (account, account_dict) values (2, 10)
+insert into T_Acc_Dict (account, account_dict) values (3, 11)
+insert into T_Acc_Dict (account, account_dict) values (4, 11)
+insert into T_Corr_Dict (corr, corr_dict) values (1, 20)
+insert into T_Corr_Dict (corr, corr_dict) values (2, 21)
+insert into T_Corr_Dict (corr, corr_dict) values (3, 21)
+insert into refer (var, dict, record) values (80, 'DICTIONARY_ACCOUNT_TYPE', 11)
+insert into refer (var, dict, record) values (80, 'DICTIONARY_CORR_TYPE', 21)
+insert into refer (var, dict, record) values (81, 'DICTIONARY_ACCOUNT_TYPE', 10)
+insert into refer (var, dict, record) values (81, 'DICTIONARY_CORR_TYPE', 20)
+insert into accstate_fields (var, field_data, title, input_mask, order_number) select link, 'checked', '', '', 0 from accstate_vars
+insert into accstate_fields (var, field_data, title, input_mask, order_number) select link, 'DOC_DATE', 'Дата', '', 1 from accstate_vars
+insert into accstate_fields (var, field_data, title, input_mask, order_number) select link, 'NUMBER', 'Документ', '', 2 from accstate_vars
+insert into accstate_fields (var, field_data, title, input_mask, order_number) select link, 'INCOME', 'Поступило', '#,0.00', 3 from accstate_vars
+insert into accstate_fields (var, field_data, title, input_mask, order_number) select link, 'OUTCOME', 'Выбыло', '#,0.00', 4 from accstate_vars
+insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261102', 'ПП-1', 50000, 0)
+insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261110', 'ПП-7', 0, 12500.50)
+insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261120', 'ПП-9', 0, 7300)
+insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261215', 'ПП-12', 20000, 0)
+insert into acc_moves (account, corr, date, number, income, outcome) values (3, 3, '20261105', 'ПП-3', 0, 15000)
+
+-- по дням с 01.11.2026 по 11.12.2026, для двух счетов бюджета: поступления (часть 1), выплаты (часть 2), остаток (часть 3)
+declare @d int, @acc int, @date datetime, @link int, @rest decimal(18,2), @income decimal(18,2), @expense decimal(18,2)
+set @acc = 1
+while @acc <= 2
+begin
+	set @rest = 100000 * @acc
+	set @d = 0
+	while @d <= 40
+	begin
+		set @date = dateadd(day, @d, '20261101')
+		set @link = 3000 + @d * 2 + @acc
+		insert into cp_docs values (@link, 1, 1, 'Д' + convert(varchar, @link) + '-1', @date, 1000 * (@d + 1) * @acc, 'УФК по области', '40101810000000010001', 'Бюджет', '40204810000000000001', '18210102010011000110', 1)
+		insert into cp_docs values (@link, 1, 1, 'Д' + convert(varchar, @link) + '-2', @date, 500 * (@d % 3 + 1), 'ИФНС №1', '40101810000000010002', 'Бюджет', '40204810000000000001', '18210601020041000110', 1)
+		insert into cp_docs values (@link, 1, 1, 'Д' + convert(varchar, @link) + '-3', @date, 999, 'ИФНС №1', '40101810000000010002', 'Бюджет', '40204810000000000001', '18210601020041000110', 0)
+		insert into cp_docs values (@link, 2, 1, 'Р' + convert(varchar, @link) + '-1', @date, 700 * (@d % 5 + 1), 'Бюджет', '40204810000000000001', 'МБОУ СОШ №1', '03231643000000001000', '', 1)
+		select @income = sum(SUM_CALC) from cp_docs where rem_link = @link and part = 1 and [exec] <> 0
+		select @expense = sum(SUM_CALC) from cp_docs where rem_link = @link and part = 2 and [exec] <> 0
+		set @rest = @rest + @income - @expense
+		insert into rem1 (link, object, date, baccount, bcorr, INCOME, EXPENSE, REST, RECEIPT, DISPOSAL)
+			values (@link, dbo.obj_id('DOCUMENTS_0512884'), @date, @acc, 1, @income, @expense, @rest, null, null)
+		-- выписки 0531775 - только по единому счету бюджета
+		if @acc = 1
+		begin
+			insert into rem1 (link, object, date, baccount, bcorr, INCOME, EXPENSE, REST, RECEIPT, DISPOSAL)
+				values (@link + 2000, dbo.obj_id('DOCUMENTS_0531775'), @date, @acc, 1, null, null, null, @income, @expense)
+			insert into cp_docs select @link + 2000, part, case when part = 1 then 3 else 1 end,
+				NUMBER, DATE, SUM_CALC, corr_sname, CACCOUNT, CORR3_SNAME, CACCOUNT3, cinc_list, [exec] from cp_docs where rem_link = @link
+		end
+		set @d = @d + 1
+	end
+	set @acc = @acc + 1
+end
+GO
+create function dbo.ReferSelect (@nVar int, @cDict varchar(50), @nParent int) returns table
+as
+	return (select record from refer where var = @nVar and dict = @cDict)
+GO
+-- счета и корреспонденты, которые показывает выписка @var
+create procedure dict_state_list @var int
+as
+	select a.account as CACCOUNT, c.sname as CORR_SNAME, c.name as CCORR, a.link as ACCOUNT, c.link as CORR
+	from T_Acc_Corr t
+	inner join s_account a on a.link = t.account
+	inner join s_corr c on c.link = t.corr
+	inner join T_Acc_Dict tad on tad.account = a.link
+	inner join T_Corr_Dict tcd on tcd.corr = c.link
+	inner join dbo.ReferSelect(@var, 'DICTIONARY_ACCOUNT_TYPE', null) atp on atp.record = tad.account_dict
+	inner join dbo.ReferSelect(@var, 'DICTIONARY_CORR_TYPE', null) ctp on ctp.record = tcd.corr_dict
+	where a.state = 1
+	order by a.account, c.sname
+GO
+-- словарь счетов: дополнительные поля, соединения и условие передает вызывающий
+create procedure Select_Dict_Account @nMode int, @nLink int, @cCode varchar(50), @cSearch varchar(255), @cFields varchar(4000),
+	@cFrom varchar(4000), @cWhere varchar(4000), @cInto varchar(255), @GroupAccount int, @SumKindCode varchar(50)
+as
+begin
+	declare @sql varchar(8000)
+	set @sql = 'select a.account as CACCOUNT, a.baccount as BACCOUNT, a.link as ACCOUNT, c.link as CORR, ' + @cFields
+		+ ' from T_Acc_Corr t inner join s_account a on a.link = t.account inner join s_corr c on c.link = t.corr '
+		+ @cFrom + ' where a.link = ' + convert(varchar, @nLink) + ' and ' + @cWhere
+	exec(@sql)
+end
+GO
+-- выписка: с @RID - движение по счетам из Sys_Control_Corr_Acc на дату @cEndDate, без него - поля выписки и ее название
+create procedure AccStateShow @RID uniqueidentifier = null, @nLink int, @cEndDate varchar(8) = null, @nAccount int = null, @nEBudget int = null
+as
+begin
+	if @RID is not null
+		select 0 as [checked], convert(varchar, m.date, 104) as DOC_DATE, m.number as NUMBER, m.income as INCOME, m.outcome as OUTCOME
+		from acc_moves m inner join Sys_Control_Corr_Acc s on s.account = m.account and s.corr = m.corr
+		where s.RID = @RID and m.date <= convert(datetime, @cEndDate)
+		order by m.date
+	else
+	begin
+		select field_data, title, input_mask, order_number from accstate_fields where var = @nLink order by order_number
+		select name as var_name from accstate_vars where link = @nLink
+	end
+end
+GO
+create procedure SYS_VALUES_INSERT @RID uniqueidentifier, @Code varchar(50), @datetime datetime = null, @varchar varchar(255) = null
+as
+	insert into sys_values (RID, code, [datetime], [varchar]) values (@RID, @Code, @datetime, @varchar)
+GO
+create procedure SYS_VALUES_DELETE @RID uniqueidentifier, @Codes varchar(4000)
+as
+	delete from sys_values where RID = @RID and charindex(',' + code + ',', ',' + @Codes + ',') > 0
+GO
+create procedure sys_link_delete @RID uniqueidentifier
+as
+	delete from sys_link where RID = @RID
+GO
+-- отчеты 0512884 (r1) с условием @cWhere_Add
+create procedure D0512884_SELECT @cWhere_Add varchar(4000)
+as
+begin
+	declare @sql varchar(8000)
+	set @sql = 'select R1.link, R1.date from rem1 R1 where R1.object = ' + convert(varchar, dbo.obj_id('DOCUMENTS_0512884'))
+		+ ' and ' + @cWhere_Add + ' order by R1.date'
+	exec(@sql)
+end
+GO
+-- документы, из которых сложен показатель (часть, строка) отчета на дату
+create procedure D0512884_SELECT_DOCS @dDate datetime, @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int
+as
+begin
+	declare @link int
+	select @link = link from rem1 where object = dbo.obj_id('DOCUMENTS_0512884') and date = @dDate and baccount = @nBaccount and bcorr = @nBCorr
+	select NUMBER, DATE, SUM_CALC, corr_sname, CACCOUNT, CORR3_SNAME, CACCOUNT3, cinc_list, [exec]
+	from cp_docs where rem_link = @link and part = @nPart and [row] = @nRow order by NUMBER
+end
+GO
+create procedure D0531775_SELECT_DOCS @dDate datetime, @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int
+as
+begin
+	declare @link int
+	select @link = link from rem1 where object = dbo.obj_id('DOCUMENTS_0531775') and date = @dDate and baccount = @nBaccount and bcorr = @nBCorr
+	select NUMBER, DATE, SUM_CALC, corr_sname as corr1_n_ex, CACCOUNT, CORR3_SNAME as corr2_n_ex, CACCOUNT3, cinc_list, [exec]
+	from cp_docs where rem_link = @link and part = @nPart and [row] = @nRow order by NUMBER
+end
+GO
+-- диаграмма хранилища данных: параметры диаграммы и исполнение бюджета по разделам на дату
+create procedure dwh_budget_chart @p_date varchar(8)
+as
+begin
+	select 'name_chart' as fieldName, 'Исполнение бюджета на ' + convert(varchar, convert(datetime, @p_date), 104) as fieldValue
+	union all select 'type_chart', 'column'
+	union all select 'x', 'name'
+	union all select 'y', 'fact@#$plan'
+	union all select 'x_title', 'Раздел'
+	union all select 'y_title', 'Исполнено, руб.@#$План, руб.'
+	select l.name, convert(float, isnull((select sum(p.summa) from budget_payments p where p.kbk = l.kbk and p.date <= convert(datetime, @p_date)), 0)) as fact
+	from budget_lines l order by l.kbk
+end
 GO

@@ -11,8 +11,8 @@ namespace Mcub.Tests
         {
             Assert.Equal("{\"isSuccess\":true}", site.GetText($"/Ajax/SetPeriodAndDate?begin={begin}&end={end}&current={current}"));
             string html = site.GetText("/");
-            int start = html.IndexOf("<span id=\"period\">");
-            return System.Text.RegularExpressions.Regex.Replace(html.Substring(start, html.IndexOf("</span>", start) - start), @"\s+", " ");
+            int start = html.IndexOf(">", html.IndexOf("<span id=\"period\"")) + 1;
+            return System.Text.RegularExpressions.Regex.Replace(html.Substring(start, html.IndexOf("</span>", start) - start), @"\s+", " ").Trim();
         }
 
         [Fact]
