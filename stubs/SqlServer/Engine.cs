@@ -16,7 +16,6 @@ namespace SqlServerStub
         public readonly string Login;
         public readonly Dictionary<string, Table> TempTables = new Dictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
         public int RowCount;
-        public object LastIdentity;
         public Session(Engine engine, string login) { Engine = engine; Login = login; }
     }
 
@@ -73,12 +72,6 @@ namespace SqlServerStub
     {
         public object Value;
         public ReturnSignal(object value) { Value = value; }
-    }
-
-    class LoopSignal : Exception
-    {
-        public bool Break;
-        public LoopSignal(bool isBreak) { Break = isBreak; }
     }
 
     public class Variable

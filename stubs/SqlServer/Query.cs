@@ -1,5 +1,4 @@
 // Заглушка Microsoft SQL Server: выборки (FROM/JOIN, WHERE, GROUP BY, ORDER BY, TOP, UNION) и выражения T-SQL.
-using System.Text.RegularExpressions;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SqlServerStub
@@ -29,7 +28,7 @@ namespace SqlServerStub
 
     public partial class Runner
     {
-        static readonly HashSet<string> Aggregates = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "count", "max", "min", "sum", "avg" };
+        static readonly HashSet<string> Aggregates = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "count", "max", "sum" };
 
         // ---------- FROM ----------
 
@@ -81,37 +80,16 @@ namespace SqlServerStub
                         var right = Source(qj.SecondTableReference, outer);
                         var rs = new RowSet { Shape = left.Shape.Concat(right.Shape).ToArray() };
                         var nullRight = right.Shape.Select(f => new Frame(f.Alias, f.Name, f.Columns, null)).ToArray();
-                        var nullLeft = left.Shape.Select(f => new Frame(f.Alias, f.Name, f.Columns, null)).ToArray();
-                        var matchedRight = new HashSet<Frame[]>();
                         foreach (var l in left.Rows)
                         {
                             bool matched = false;
                             foreach (var r in right.Rows)
                             {
                                 var row = l.Concat(r).ToArray();
-                                if (Pred(qj.SearchCondition, new Ctx(row, outer)) == true) { rs.Rows.Add(row); matched = true; matchedRight.Add(r); }
+                                if (Pred(qj.SearchCondition, new Ctx(row, outer)) == true) { rs.Rows.Add(row); matched = true; }
                             }
-                            if (!matched && qj.QualifiedJoinType is QualifiedJoinType.LeftOuter or QualifiedJoinType.FullOuter)
+                            if (!matched && qj.QualifiedJoinType == QualifiedJoinType.LeftOuter)
                                 rs.Rows.Add(l.Concat(nullRight).ToArray());
-                        }
-                        if (qj.QualifiedJoinType is QualifiedJoinType.RightOuter or QualifiedJoinType.FullOuter)
-                            foreach (var r in right.Rows.Where(r => !matchedRight.Contains(r)))
-                                rs.Rows.Add(nullLeft.Concat(r).ToArray());
-                        return rs;
-                    }
-                case UnqualifiedJoin uj:
-                    {
-                        var left = Source(uj.FirstTableReference, outer);
-                        bool apply = uj.UnqualifiedJoinType != UnqualifiedJoinType.CrossJoin;
-                        var right = apply ? null : Source(uj.SecondTableReference, outer);
-                        var rs = new RowSet { Shape = left.Shape };
-                        foreach (var l in left.Rows)
-                        {
-                            var r = apply ? Source(uj.SecondTableReference, new Ctx(l, outer)) : right;
-                            if (rs.Shape.Length == left.Shape.Length) rs.Shape = left.Shape.Concat(r.Shape).ToArray();
-                            foreach (var x in r.Rows) rs.Rows.Add(l.Concat(x).ToArray());
-                            if (r.Rows.Count == 0 && uj.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply)
-                                rs.Rows.Add(l.Concat(r.Shape.Select(f => new Frame(f.Alias, f.Name, f.Columns, null))).ToArray());
                         }
                         return rs;
                     }
@@ -133,21 +111,9 @@ namespace SqlServerStub
                         var r = Query(b.SecondQueryExpression, outer);
                         var rs = new ResultSet { Columns = l.Columns };
                         var key = new Func<object[], string>(row => string.Join("\u0001", row.Select(v => Values.ToStr(v)?.ToUpperInvariant() ?? "\u0002")));
-                        switch (b.BinaryQueryExpressionType)
-                        {
-                            case BinaryQueryExpressionType.Union:
-                                rs.Rows = l.Rows.Concat(r.Rows).ToList();
-                                if (!b.All) rs.Rows = rs.Rows.GroupBy(key).Select(g => g.First()).ToList();
-                                break;
-                            case BinaryQueryExpressionType.Except:
-                                var ex = new HashSet<string>(r.Rows.Select(key));
-                                rs.Rows = l.Rows.Where(x => !ex.Contains(key(x))).GroupBy(key).Select(g => g.First()).ToList();
-                                break;
-                            default:
-                                var inter = new HashSet<string>(r.Rows.Select(key));
-                                rs.Rows = l.Rows.Where(x => inter.Contains(key(x))).GroupBy(key).Select(g => g.First()).ToList();
-                                break;
-                        }
+                        if (b.BinaryQueryExpressionType != BinaryQueryExpressionType.Union) throw new SqlError("Поддерживается только UNION");
+                        rs.Rows = l.Rows.Concat(r.Rows).ToList();
+                        if (!b.All) rs.Rows = rs.Rows.GroupBy(key).Select(g => g.First()).ToList();
                         if (b.OrderByClause != null)
                             rs.Rows = Order(rs.Rows.Select(x => (x, (Ctx)null)).ToList(), b.OrderByClause, rs.Columns).Select(x => x.Item1).ToList();
                         return rs;
@@ -307,7 +273,7 @@ namespace SqlServerStub
                     if (fc.CallTarget != null || E.Functions.ContainsKey(n))
                         return E.Functions.TryGetValue(n, out var fn) && fn.ReturnType is ScalarFunctionReturnType sr ? Values.FromDataType(sr.DataType) : null;
                     if (n == "count") return (SqlType.Int, -1);
-                    if (n is "max" or "min" or "sum" or "isnull" && fc.Parameters.Count > 0) return StaticType(fc.Parameters[0], shape);
+                    if (n is "max" or "sum" or "isnull" && fc.Parameters.Count > 0) return StaticType(fc.Parameters[0], shape);
                     return null;
             }
             return null;
@@ -350,10 +316,7 @@ namespace SqlServerStub
                     switch (g.Name.ToUpperInvariant())
                     {
                         case "@@ROWCOUNT": return S.RowCount;
-                        case "@@IDENTITY": return S.LastIdentity;
-                        case "@@ERROR": case "@@TRANCOUNT": return 0;
-                        case "@@SPID": return 51;
-                        default: return "Microsoft SQL Server (заглушка)";
+                        default: throw new SqlError("Неподдерживаемая переменная " + g.Name);
                     }
                 case ColumnReferenceExpression cr:
                     if (ctx != null && TryResolve(cr.MultiPartIdentifier, ctx, out var frame, out int idx)) return frame.Row?[idx];
@@ -371,10 +334,6 @@ namespace SqlServerStub
                         int style = c.Style == null ? 0 : Convert.ToInt32(Eval(c.Style, ctx));
                         return Values.Convert(Eval(c.Parameter, ctx), t, sc, style);
                     }
-                case CoalesceExpression co: return co.Expressions.Select(x => Eval(x, ctx)).FirstOrDefault(x => x != null);
-                case NullIfExpression ni:
-                    { object a = Eval(ni.FirstExpression, ctx); return Values.Compare(a, Eval(ni.SecondExpression, ctx)) == 0 ? null : a; }
-                case IIfCall iif: return Pred(iif.Predicate, ctx) == true ? Eval(iif.ThenExpression, ctx) : Eval(iif.ElseExpression, ctx);
                 case SearchedCaseExpression sc:
                     foreach (var w in sc.WhenClauses)
                         if (Pred(w.WhenExpression, ctx) == true) return Eval(w.ThenExpression, ctx);
@@ -391,12 +350,6 @@ namespace SqlServerStub
                         var rs = Query(sq.QueryExpression, ctx);
                         return rs.Rows.Count == 0 ? null : rs.Rows[0][0];
                     }
-                case LeftFunctionCall lf:
-                    { var s = Values.ToStr(Eval(lf.Parameters[0], ctx)); int n = Convert.ToInt32(Eval(lf.Parameters[1], ctx)); return s == null ? null : s.Substring(0, Math.Min(n, s.Length)); }
-                case RightFunctionCall rf:
-                    { var s = Values.ToStr(Eval(rf.Parameters[0], ctx)); int n = Convert.ToInt32(Eval(rf.Parameters[1], ctx)); return s == null ? null : s.Substring(s.Length - Math.Min(n, s.Length)); }
-                case ParameterlessCall pc:
-                    return pc.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? DateTime.Now : S.Login;
                 case FunctionCall fc: return Call(fc, ctx);
             }
             throw new SqlError("Неподдерживаемое выражение: " + e.GetType().Name);
@@ -423,18 +376,15 @@ namespace SqlServerStub
                 {
                     case "count": return vals.Count;
                     case "max": return vals.Count == 0 ? null : vals.Aggregate((a, b) => Values.Compare(a, b) >= 0 ? a : b);
-                    case "min": return vals.Count == 0 ? null : vals.Aggregate((a, b) => Values.Compare(a, b) <= 0 ? a : b);
-                    case "sum": return vals.Count == 0 ? null : vals.Aggregate((a, b) => Values.Arithmetic(BinaryExpressionType.Add, a, b));
-                    default: return vals.Count == 0 ? null : (object)(vals.Sum(v => Values.ToDecimal(v)) / vals.Count);
+                    default: return vals.Count == 0 ? null : vals.Aggregate((a, b) => Values.Arithmetic(BinaryExpressionType.Add, a, b));
                 }
             }
             switch (name)
             {
                 case "isnull": return A(0) ?? A(1);
-                case "getdate": case "sysdatetime": return DateTime.Now;
+                case "getdate": return DateTime.Now;
                 case "newid": return Guid.NewGuid();
-                case "suser_sname": case "suser_name": case "user_name": return S.Login;
-                case "db_name": return "bks";
+                case "suser_sname": return S.Login;
                 case "user_id":
                     {
                         string login = args.Count > 0 ? Str(0) : S.Login;
@@ -443,25 +393,7 @@ namespace SqlServerStub
                                 .Select(r => r[users.IndexOf("uid")]).FirstOrDefault()
                             : null;
                     }
-                case "object_id":
-                    {
-                        string obj = Str(0);
-                        obj = obj.Substring(obj.LastIndexOf('.') + 1).Trim('[', ']');
-                        bool exists = obj.StartsWith("#") ? S.TempTables.ContainsKey(obj) : E.Tables.ContainsKey(obj) || E.Procedures.ContainsKey(obj) || E.Functions.ContainsKey(obj);
-                        return exists ? Math.Abs(obj.ToLowerInvariant().GetHashCode()) : null;
-                    }
-                case "scope_identity": return S.LastIdentity;
-                case "len": return Str(0)?.TrimEnd().Length;
-                case "datalength": return Str(0)?.Length;
                 case "ltrim": return Str(0)?.TrimStart();
-                case "rtrim": return Str(0)?.TrimEnd();
-                case "trim": return Str(0)?.Trim();
-                case "upper": return Str(0)?.ToUpperInvariant();
-                case "lower": return Str(0)?.ToLowerInvariant();
-                case "space": return new string(' ', Convert.ToInt32(A(0)));
-                case "replicate": return string.Concat(Enumerable.Repeat(Str(0), Convert.ToInt32(A(1))));
-                case "reverse": return Str(0) == null ? null : new string(Str(0).Reverse().ToArray());
-                case "concat": return string.Concat(args.Select((_, i) => Str(i)));
                 case "substring":
                     {
                         string s = Str(0);
@@ -470,8 +402,6 @@ namespace SqlServerStub
                         if (start < 0) { len += start; start = 0; }
                         return start >= s.Length || len <= 0 ? "" : s.Substring(start, Math.Min(len, s.Length - start));
                     }
-                case "replace":
-                    return Str(0) == null ? null : Regex.Replace(Str(0), Regex.Escape(Str(1)), (Str(2) ?? "").Replace("$", "$$"), RegexOptions.IgnoreCase);
                 case "charindex":
                     {
                         string s = Str(1);
@@ -487,15 +417,6 @@ namespace SqlServerStub
                         string s = Math.Round(Values.ToDecimal(v), dec, MidpointRounding.AwayFromZero).ToString("F" + dec, System.Globalization.CultureInfo.InvariantCulture);
                         return s.Length > len ? new string('*', len) : s.PadLeft(len);
                     }
-                case "abs": return A(0) == null ? null : Values.Convert(Math.Abs(Values.ToDecimal(A(0))), Values.TypeOf(A(0)));
-                case "round":
-                    return A(0) == null ? null : Values.Convert(Math.Round(Values.ToDecimal(A(0)), Convert.ToInt32(A(1)), MidpointRounding.AwayFromZero), Values.TypeOf(A(0)));
-                case "floor": return A(0) == null ? null : Values.Convert(Math.Floor(Values.ToDecimal(A(0))), Values.TypeOf(A(0)));
-                case "ceiling": return A(0) == null ? null : Values.Convert(Math.Ceiling(Values.ToDecimal(A(0))), Values.TypeOf(A(0)));
-                case "isnumeric": return decimal.TryParse(Str(0), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _) ? 1 : 0;
-                case "year": return A(0) == null ? null : ((DateTime)Values.Convert(A(0), SqlType.DateTime)).Year;
-                case "month": return A(0) == null ? null : ((DateTime)Values.Convert(A(0), SqlType.DateTime)).Month;
-                case "day": return A(0) == null ? null : ((DateTime)Values.Convert(A(0), SqlType.DateTime)).Day;
                 case "dateadd":
                     {
                         object d = A(2);
@@ -512,23 +433,6 @@ namespace SqlServerStub
                             "second" or "ss" or "s" => dt.AddSeconds(n),
                             _ => dt.AddDays(n)
                         };
-                    }
-                case "datediff":
-                    {
-                        if (A(1) == null || A(2) == null) return null;
-                        var a = (DateTime)Values.Convert(A(1), SqlType.DateTime);
-                        var b = (DateTime)Values.Convert(A(2), SqlType.DateTime);
-                        return DatePart(args[0]) switch
-                        {
-                            "year" or "yy" or "yyyy" => b.Year - a.Year,
-                            "month" or "mm" or "m" => (b.Year - a.Year) * 12 + b.Month - a.Month,
-                            _ => (b.Date - a.Date).Days
-                        };
-                    }
-                case "datepart":
-                    {
-                        var d = (DateTime)Values.Convert(A(1), SqlType.DateTime);
-                        return DatePart(args[0]) switch { "year" or "yy" or "yyyy" => d.Year, "month" or "mm" or "m" => d.Month, "weekday" or "dw" => (int)d.DayOfWeek + 1, _ => d.Day };
                     }
             }
             throw new SqlError($"'{name}' is not a recognized built-in function name.", 195, 15);
@@ -581,13 +485,6 @@ namespace SqlServerStub
                         var list = inp.Subquery != null ? Query(inp.Subquery.QueryExpression, ctx).Rows.Select(r => r[0]) : inp.Values.Select(x => Eval(x, ctx));
                         bool found = list.Any(x => Values.Compare(v, x) == 0);
                         return found != inp.NotDefined;
-                    }
-                case LikePredicate lk:
-                    {
-                        string s = Values.ToStr(Eval(lk.FirstExpression, ctx)), pattern = Values.ToStr(Eval(lk.SecondExpression, ctx));
-                        if (s == null || pattern == null) return null;
-                        string rx = "^" + Regex.Replace(pattern, @"\[[^\]]*\]|%|_|[^%_\[]+", m => m.Value == "%" ? ".*" : m.Value == "_" ? "." : m.Value.StartsWith("[") ? m.Value : Regex.Escape(m.Value)) + "$";
-                        return Regex.IsMatch(s.TrimEnd(), rx, RegexOptions.IgnoreCase | RegexOptions.Singleline) != lk.NotDefined;
                     }
                 case BooleanTernaryExpression t:
                     {

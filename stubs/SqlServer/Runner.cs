@@ -51,20 +51,10 @@ namespace SqlServerStub
                     else if (ifs.ElseStatement != null) Exec(ifs.ElseStatement);
                     break;
                 case WhileStatement ws:
-                    while (Pred(ws.Predicate, null) == true)
-                    {
-                        try { Exec(ws.Statement); }
-                        catch (LoopSignal l) { if (l.Break) break; }
-                    }
+                    while (Pred(ws.Predicate, null) == true) Exec(ws.Statement);
                     break;
-                case BreakStatement: throw new LoopSignal(true);
-                case ContinueStatement: throw new LoopSignal(false);
                 case BeginEndBlockStatement be: Run(be.StatementList.Statements); break;
                 case ReturnStatement rs: throw new ReturnSignal(rs.Expression == null ? null : Eval(rs.Expression, null));
-                case TryCatchStatement tc:
-                    try { Run(tc.TryStatements.Statements); }
-                    catch (SqlError) { Run(tc.CatchStatements.Statements); }
-                    break;
                 case RaiseErrorStatement re:
                     {
                         object msg = Eval(re.FirstParameter, null);
@@ -103,8 +93,6 @@ namespace SqlServerStub
                 case RollbackTransactionStatement:
                 case PredicateSetStatement:
                 case SetTransactionIsolationLevelStatement:
-                case SetRowCountStatement:
-                case UseStatement:
                     break;
                 default:
                     throw new SqlError("Инструкция не поддерживается заглушкой SQL Server: " + st.GetType().Name);
@@ -150,14 +138,7 @@ namespace SqlServerStub
         void ExecSelect(SelectStatement sel)
         {
             var rs = Query(sel.QueryExpression, null);
-            if (rs == null) return; // присваивание переменным
-            if (sel.Into != null)
-            {
-                var t = new Table { Name = sel.Into.BaseIdentifier.Value, Columns = rs.Columns, Rows = rs.Rows };
-                if (t.Name.StartsWith("#")) S.TempTables[t.Name] = t; else E.Tables[t.Name] = t;
-                return;
-            }
-            Out.Add(rs);
+            if (rs != null) Out.Add(rs); // null - присваивание переменным
         }
 
         void ExecInsert(InsertSpecification spec)
@@ -175,11 +156,6 @@ namespace SqlServerStub
                 case SelectInsertSource ss:
                     source = Query(ss.Select, null).Rows;
                     break;
-                case ExecuteInsertSource es:
-                    var sets = new List<ResultSet>();
-                    ExecExecute(es.Execute, sets);
-                    source = sets.SelectMany(r => r.Rows).ToList();
-                    break;
                 default: throw new SqlError("Неподдерживаемый источник INSERT");
             }
             foreach (var values in source)
@@ -191,7 +167,7 @@ namespace SqlServerStub
                     Column c = table.Columns[i];
                     int k = cols.IndexOf(i);
                     if (k >= 0) row[i] = Values.Convert(values[k], c.Type, c.Scale);
-                    else if (c.Identity) S.LastIdentity = row[i] = Values.Convert(table.NextIdentity++, c.Type);
+                    else if (c.Identity) row[i] = Values.Convert(table.NextIdentity++, c.Type);
                     else if (c.Default != null) row[i] = Values.Convert(Eval(c.Default, null), c.Type, c.Scale);
                 }
                 table.Rows.Add(row);

@@ -198,8 +198,6 @@ namespace SqlServerStub
                     r = t == SqlType.Decimal ? p / q : decimal.Truncate(p / q);
                     break;
                 case BinaryExpressionType.Modulo: r = p % q; break;
-                case BinaryExpressionType.BitwiseAnd: r = (long)p & (long)q; break;
-                case BinaryExpressionType.BitwiseOr: r = (long)p | (long)q; break;
                 default: throw new SqlError("Неподдерживаемая операция " + op);
             }
             return t switch { SqlType.Int => (object)(int)r, SqlType.BigInt => (long)r, _ => r };
