@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Web.Script.Serialization;
 
 namespace Allabex.MCUB.Models
 {
@@ -20,9 +19,7 @@ namespace Allabex.MCUB.Models
         public string Server { get; set; }
         public string Database { get; set; }
         public string Value { get; set; }
-        [ScriptIgnore]
         public Module Module { get; set; }
-        [ScriptIgnore]
         public MenuItem MenuItem { get; set; }
 
         /// <summary>
