@@ -32,12 +32,7 @@ namespace SqlServerStub
                 case DeleteStatement del: ExecDelete(del.DeleteSpecification); break;
                 case DeclareVariableStatement dv:
                     foreach (var d in dv.Declarations)
-                    {
-                        var (type, scale) = Values.FromDataType(d.DataType);
-                        var v = new Variable { Type = type, Scale = scale };
-                        Vars[d.VariableName.Value] = v;
-                        if (d.Value != null) v.Value = Values.Convert(Eval(d.Value, null), type, scale);
-                    }
+                        Vars[d.VariableName.Value] = TypedVariable(d.DataType, Eval(d.Value, null));
                     break;
                 case DeclareTableVariableStatement dt:
                     Vars[dt.Body.VariableName.Value] = new Variable { Table = NewTable(dt.Body.VariableName.Value, dt.Body.Definition) };
@@ -105,6 +100,13 @@ namespace SqlServerStub
             if (kind == AssignmentKind.AddEquals) value = Values.Arithmetic(BinaryExpressionType.Add, v.Value, value);
             else if (kind == AssignmentKind.SubtractEquals) value = Values.Arithmetic(BinaryExpressionType.Subtract, v.Value, value);
             v.Value = Values.Convert(value, v.Type, v.Scale);
+        }
+
+        /// <summary>Переменная объявленного типа с приведенным к нему значением</summary>
+        static Variable TypedVariable(DataTypeReference dataType, object value)
+        {
+            var (type, scale) = Values.FromDataType(dataType);
+            return new Variable { Type = type, Scale = scale, Value = Values.Convert(value, type, scale) };
         }
 
         Table NewTable(string name, TableDefinition def)
@@ -279,11 +281,10 @@ namespace SqlServerStub
             for (int i = 0; i < proc.Parameters.Count; i++)
             {
                 var p = proc.Parameters[i];
-                var (type, scale) = Values.FromDataType(p.DataType);
                 var arg = args.FirstOrDefault(a => a.Variable != null && string.Equals(a.Variable.Name, p.VariableName.Value, StringComparison.OrdinalIgnoreCase))
                     ?? (i < args.Count && args[i].Variable == null ? args[i] : null);
-                object value = arg != null && arg.ParameterValue is not DefaultLiteral ? Eval(arg.ParameterValue, null) : p.Value != null ? Eval(p.Value, null) : null;
-                runner.Vars[p.VariableName.Value] = new Variable { Type = type, Scale = scale, Value = Values.Convert(value, type, scale) };
+                runner.Vars[p.VariableName.Value] = TypedVariable(p.DataType,
+                    Eval(arg != null && arg.ParameterValue is not DefaultLiteral ? arg.ParameterValue : p.Value, null));
                 if (arg != null && arg.IsOutput && arg.ParameterValue is VariableReference vr) outputs.Add((p.VariableName.Value, vr.Name));
             }
             object ret = 0;
@@ -301,9 +302,8 @@ namespace SqlServerStub
             for (int i = 0; i < f.Parameters.Count; i++)
             {
                 var p = f.Parameters[i];
-                var (type, scale) = Values.FromDataType(p.DataType);
-                object value = i < args.Count && args[i] is not DefaultLiteral ? Eval(args[i], ctx) : p.Value != null ? Eval(p.Value, null) : null;
-                runner.Vars[p.VariableName.Value] = new Variable { Type = type, Scale = scale, Value = Values.Convert(value, type, scale) };
+                runner.Vars[p.VariableName.Value] = TypedVariable(p.DataType,
+                    i < args.Count && args[i] is not DefaultLiteral ? Eval(args[i], ctx) : Eval(p.Value, null));
             }
             switch (f.ReturnType)
             {
