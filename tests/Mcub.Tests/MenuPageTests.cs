@@ -34,6 +34,14 @@ namespace Mcub.Tests
             Assert.Contains(title, single);
             Assert.Contains("<b>html-элемент</b>", single);
             Assert.DoesNotContain("id=\"container1\"", single);
+            // кнопки модуля ([toHome], [report_settings]) читают контейнеры главной страницы и период - те же, что на странице меню
+            string Part(string page, string start, string end) { int i = page.IndexOf(start); return i < 0 ? "" : page.Substring(i, page.IndexOf(end, i) + end.Length - i); }
+            string containers = Part(html, "<select id=\"mainContainer\">", "</select>");
+            Assert.Contains("<option value=", containers);
+            Assert.Contains(containers, single);
+            string period = Part(html, "<span id=\"period\"", "</span>");
+            Assert.Contains("data-current=", period);
+            Assert.Contains(period, single);
         }
 
         [Fact]

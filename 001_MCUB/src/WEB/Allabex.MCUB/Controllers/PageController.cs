@@ -47,6 +47,7 @@ namespace Allabex.MCUB.Controllers {
 
             ViewData["menuitem"] = menuitem;
             ViewData["module"] = module;
+            ViewData["MainMenuContainers"] = menu.GetMenuMainItem().Template.Containers;
 
             return View("Module");
         }

@@ -8,12 +8,7 @@
     <h2 id="menuTitle"><%: menuitem.Title %></h2>
     <p>
         <a href="javascript:AddFavorite(<%= menuitem.Id %>)">В избранное</a>
-        | Модули на главную в контейнер
-        <select id="mainContainer">
-        <% foreach (var c in (List<Allabex.MCUB.Models.Container>)ViewData["MainMenuContainers"]) { %>
-            <option value="<%= c.Id %>">Контейнер№<%= c.Orders %></option>
-        <% } %>
-        </select>
+        | <% Html.RenderPartial("MainContainers"); %>
     </p>
     <table class="containers" style="width:100%"><tr>
     <% foreach (var container in menuitem.Template.Containers) { %>

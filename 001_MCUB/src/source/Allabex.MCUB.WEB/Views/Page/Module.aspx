@@ -11,6 +11,7 @@
 </head>
 <body>
     <% if (menuitem != null) { %><h3><a href="<%= Url.Content("~/Page/Menu/" + menuitem.Id) %>"><%: menuitem.Title %></a></h3><% } %>
+    <p><% Html.RenderPartial("Period"); %> | <% Html.RenderPartial("MainContainers"); %></p>
     <% Html.RenderPartial("ModuleBlock", module); %>
 </body>
 </html>
