@@ -41,14 +41,19 @@ namespace SqlServerStub
             return script.Batches.SelectMany(b => b.Statements).ToList();
         }
 
-        public BatchResult Execute(Session session, string sql)
+        /// <summary>
+        /// Выполняет пакет; declarations и parameters - объявления и значения параметров sp_executesql
+        /// </summary>
+        public BatchResult Execute(Session session, string sql, string declarations = null, Dictionary<string, object> parameters = null)
         {
             var result = new BatchResult();
             lock (sync)
             {
                 try
                 {
-                    new Runner(session, result.Sets).Run(Parse(sql));
+                    var runner = new Runner(session, result.Sets);
+                    if (!string.IsNullOrEmpty(declarations)) runner.Bind(Parse("declare " + declarations), parameters);
+                    runner.Run(Parse(sql));
                 }
                 catch (SqlError e) { result.Error = e; }
                 catch (ReturnSignal) { }

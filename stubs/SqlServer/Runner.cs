@@ -22,6 +22,13 @@ namespace SqlServerStub
             foreach (var st in statements) Exec(st);
         }
 
+        /// <summary>Параметры sp_executesql: объявляет переменные и присваивает им переданные значения</summary>
+        public void Bind(IEnumerable<TSqlStatement> declarations, Dictionary<string, object> values)
+        {
+            Run(declarations);
+            foreach (var (name, value) in values) Assign(name, AssignmentKind.Equals, value);
+        }
+
         void Exec(TSqlStatement st)
         {
             switch (st)

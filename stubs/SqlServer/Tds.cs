@@ -1,5 +1,5 @@
 // Заглушка Microsoft SQL Server: протокол TDS 7.4 в той мере, в какой его использует SqlClient Mono
-// (PRELOGIN без шифрования, LOGIN7, SQLBatch, Attention; результаты COLMETADATA/ROW/DONE, ошибки ERROR).
+// (PRELOGIN без шифрования, LOGIN7, SQLBatch, RPC sp_executesql, Attention; результаты COLMETADATA/ROW/DONE, ошибки ERROR).
 using System.Net.Sockets;
 using System.Text;
 
@@ -7,7 +7,7 @@ namespace SqlServerStub
 {
     public class TdsSession
     {
-        const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Attention = 0x06, Reply = 0x04;
+        const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, Reply = 0x04;
         const int PacketSize = 4096;
 
         readonly NetworkStream stream;
@@ -31,6 +31,7 @@ namespace SqlServerStub
                     case PreLogin: Send(PreLoginReply()); break;
                     case Login7: Send(LoginReply(data)); break;
                     case SqlBatch: Send(BatchReply(data)); break;
+                    case Rpc: Send(RpcReply(data)); break;
                     case Attention: Send(Done(0x0020, 0)); break;
                     default: Send(Error(0, $"Неподдерживаемый тип пакета TDS 0x{type:X2}", 20)); break;
                 }
@@ -129,6 +130,13 @@ namespace SqlServerStub
             session = new Session(engine, user);
             var w = new TdsWriter();
             EnvChange(w, 1, string.IsNullOrEmpty(database) ? "bks" : database, "master");
+            // сортировка базы: SqlClient берет ее для строковых параметров RPC
+            w.Byte(0xE3);
+            w.UShort(Collation.Length + 3);
+            w.Byte(7);
+            w.Byte((byte)Collation.Length);
+            w.Bytes(Collation);
+            w.Byte(0);
             // LOGINACK
             var ack = new TdsWriter();
             ack.Byte(1);
@@ -157,14 +165,92 @@ namespace SqlServerStub
         {
             int headers = BitConverter.ToInt32(data, 0);
             string sql = Encoding.Unicode.GetString(data, headers, data.Length - headers);
+            return Execute(sql, null, null, 0xFD);
+        }
+
+        /// <summary>
+        /// RPC: только sp_executesql (ProcID 10) - текст, объявления параметров и их значения
+        /// (nvarchar, ntext, intn, как их передает SqlClient)
+        /// </summary>
+        byte[] RpcReply(byte[] data)
+        {
+            int pos = BitConverter.ToInt32(data, 0);
+            int nameLength = BitConverter.ToUInt16(data, pos);
+            if (nameLength != 0xFFFF || BitConverter.ToUInt16(data, pos + 2) != 10)
+            {
+                var w = new TdsWriter();
+                w.Bytes(Error(2812, "Заглушка выполняет из RPC только sp_executesql", 16));
+                w.Bytes(Done(0x0002, 0, 0xFE));
+                return w.ToArray();
+            }
+            pos += 6;
+            var values = new List<(string, object)>();
+            while (pos < data.Length)
+            {
+                string name = Encoding.Unicode.GetString(data, pos + 1, data[pos] * 2);
+                pos += 1 + data[pos] * 2 + 1;
+                values.Add((name, ReadParam(data, ref pos)));
+            }
+            var parameters = values.Skip(2).ToDictionary(v => v.Item1, v => v.Item2, StringComparer.OrdinalIgnoreCase);
+            return Execute((string)values[0].Item2, values.Count > 1 ? (string)values[1].Item2 : null, parameters, 0xFE);
+        }
+
+        static object ReadParam(byte[] data, ref int pos)
+        {
+            byte type = data[pos++];
+            switch (type)
+            {
+                case 0x26:
+                    {
+                        int length = data[pos + 1];
+                        pos += 2 + length;
+                        return length == 4 ? BitConverter.ToInt32(data, pos - 4) : length == 8 ? BitConverter.ToInt64(data, pos - 8) : (object)null;
+                    }
+                case 0x63:
+                    {
+                        pos += 4 + 5;
+                        int length = BitConverter.ToInt32(data, pos);
+                        pos += 4;
+                        if (length < 0) return null;
+                        pos += length;
+                        return Encoding.Unicode.GetString(data, pos - length, length);
+                    }
+                case 0xE7:
+                    {
+                        int max = BitConverter.ToUInt16(data, pos);
+                        pos += 2 + 5;
+                        if (max != 0xFFFF)
+                        {
+                            int length = BitConverter.ToUInt16(data, pos);
+                            pos += 2;
+                            if (length == 0xFFFF) return null;
+                            pos += length;
+                            return Encoding.Unicode.GetString(data, pos - length, length);
+                        }
+                        long total = BitConverter.ToInt64(data, pos);
+                        pos += 8;
+                        if (total == -1) return null;
+                        var text = new MemoryStream();
+                        for (int chunk; (chunk = BitConverter.ToInt32(data, pos)) != 0; pos += chunk)
+                            text.Write(data, pos += 4, chunk);
+                        pos += 4;
+                        return Encoding.Unicode.GetString(text.ToArray());
+                    }
+                default: throw new IOException($"Неподдерживаемый тип параметра RPC 0x{type:X2}");
+            }
+        }
+
+        /// <summary>Выполняет текст (с параметрами sp_executesql) и пишет ответ, завершая его токеном done</summary>
+        byte[] Execute(string sql, string declarations, Dictionary<string, object> parameters, byte done)
+        {
             var w = new TdsWriter();
             if (session == null)
             {
                 w.Bytes(Error(18456, "Login failed.", 14));
-                w.Bytes(Done(0x0002, 0));
+                w.Bytes(Done(0x0002, 0, done));
                 return w.ToArray();
             }
-            var result = engine.Execute(session, sql);
+            var result = engine.Execute(session, sql, declarations, parameters);
             foreach (var rs in result.Sets)
             {
                 WriteResultSet(w, rs);
@@ -173,17 +259,17 @@ namespace SqlServerStub
             if (result.Error != null)
             {
                 w.Bytes(Error(result.Error.Number, result.Error.Message, result.Error.Class));
-                w.Bytes(Done(0x0002, 0));
+                w.Bytes(Done(0x0002, 0, done));
             }
             else
-                w.Bytes(Done(0x0000, 0));
+                w.Bytes(Done(0x0000, 0, done));
             return w.ToArray();
         }
 
-        static byte[] Done(int status, long count)
+        static byte[] Done(int status, long count, byte token = 0xFD)
         {
             var w = new TdsWriter();
-            w.Byte(0xFD);
+            w.Byte(token);
             w.UShort(status);
             w.UShort(0xC1);
             w.Long(count);

@@ -14,7 +14,7 @@ namespace Allabex.MCUB
             MatchCollection matches = regex.Matches(s);
             foreach (Match match in matches)
             {
-                _dict.Add(match.Groups[1].Value, match.Groups[2].Value);
+                _dict[match.Groups[1].Value] = match.Groups[2].Value;
             }
         }
 

@@ -11,6 +11,7 @@ namespace Allabex.MCUB.Models
         public DocSources(int moduleElementId)
         {
             var module = ModuleElement.ById(moduleElementId);
+            if (module == null) throw new System.ArgumentException("Элемент модуля с таким ID не существует", "moduleElementId");
             Server = module.Server;
             Database = module.Database;
         }

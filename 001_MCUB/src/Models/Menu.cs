@@ -52,7 +52,7 @@ namespace Allabex.MCUB.Models
                 if (menuItem.Parent == ID)
                 {
                     result += "<li id='id" + menuItem.Id + "' class='type" + (menuItem.IsFolder ? "Folder" : "Node") + "'>"
-                            + "<a href='javascript:showMenuItem(" + menuItem.Id + ")'>" + menuItem.Title + "</a>"
+                            + "<a href='javascript:showMenuItem(" + menuItem.Id + ")'>" + System.Web.HttpUtility.HtmlEncode(menuItem.Title) + "</a>"
                             + GetMenuTree(menuItem.Id);
 
                     if (!menuItem.IsFolder)

@@ -22,17 +22,14 @@ namespace Allabex.MCUB.Models
                 m_path = value;
                 if (!string.IsNullOrEmpty(m_path))
                 {
-                    string cnt = SqlCommon.GetScalar(string.Format("select count(*) from mcubReportCashe where LinkRep={0} and Server ='{1}' and Base='{2}' and Date='{3}'",
-                                                                    LinkReport,Server==null?"null":SqlText(Server),Database==null?"null":SqlText(Database),SqlText(DateReport)));
+                    string cnt = SqlCommon.ExecuteScalar(CasheCommand("select count(*) from mcubReportCashe where LinkRep=@LinkRep and Server =@Server and Base=@Base and Date=@Date"));
                     if (cnt=="0")
                     {
-                        SqlCommon.ExecuteNonQuery(string.Format("insert into mcubReportCashe(LinkRep,Server,Base,Date,Path)values({0},'{1}','{2}','{3}','{4}')",
-                                                                    LinkReport,Server==null?"null":SqlText(Server),Database==null?"null":SqlText(Database),SqlText(DateReport),SqlText(m_path.Replace(VirtPath,PhisPath).Replace("/","\\"))));
+                        SqlCommon.ExecuteSQLCommand(CasheCommand("insert into mcubReportCashe(LinkRep,Server,Base,Date,Path)values(@LinkRep,@Server,@Base,@Date,@Path)"));
                     }
                     else
                     {
-                        SqlCommon.ExecuteNonQuery(string.Format("update mcubReportCashe set LinkRep={0},Server='{1}',Base='{2}',Date='{3}',Path='{4}' where LinkRep={0} and Server='{1}' and Base='{2}' and Date='{3}'",
-                                                                    LinkReport,Server==null?"null":SqlText(Server),Database==null?"null":SqlText(Database),SqlText(DateReport),SqlText(m_path.Replace(VirtPath,PhisPath).Replace("/","\\"))));
+                        SqlCommon.ExecuteSQLCommand(CasheCommand("update mcubReportCashe set LinkRep=@LinkRep,Server=@Server,Base=@Base,Date=@Date,Path=@Path where LinkRep=@LinkRep and Server=@Server and Base=@Base and Date=@Date"));
                     }
                 }
 
@@ -57,6 +54,21 @@ namespace Allabex.MCUB.Models
         private static string SqlText(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Команда к кэшу отчетов с параметрами @LinkRep, @Server, @Base, @Date (и @Path, когда путь задан)
+        /// </summary>
+        private SqlCommand CasheCommand(string query)
+        {
+            SqlCommand cmd = new SqlCommand(query);
+            cmd.Parameters.AddWithValue("@LinkRep", LinkReport);
+            cmd.Parameters.AddWithValue("@Server", Server ?? "null");
+            cmd.Parameters.AddWithValue("@Base", Database ?? "null");
+            cmd.Parameters.AddWithValue("@Date", DateReport ?? "");
+            if (m_path != null)
+                cmd.Parameters.AddWithValue("@Path", m_path.Replace(VirtPath,PhisPath).Replace("/","\\"));
+            return cmd;
         }
 
         public void getTemplate(){
@@ -118,8 +130,7 @@ namespace Allabex.MCUB.Models
             DateReport = dateReport;
             VirtPath = virtPath;
             PhisPath = phisPath;
-            PathToCashedFile =  SqlCommon.ExecuteScalar(string.Format("select path from McubReportCashe where LinkRep={0} and Server='{1}' and Base='{2}' and Date='{3}'",
-                                                                        LinkReport,Server==null?"null":SqlText(Server),Database==null? "null" : SqlText(Database), SqlText(DateReport)));
+            PathToCashedFile =  SqlCommon.ExecuteScalar(CasheCommand("select path from McubReportCashe where LinkRep=@LinkRep and Server=@Server and Base=@Base and Date=@Date"));
             NameFile = nameFile;
             
             if (mode=="0") {
@@ -136,8 +147,12 @@ namespace Allabex.MCUB.Models
             this.Title = SqlCommon.ExecuteScalar(SqlCommon.getConnString(this.Server, this.Database), cQuery);
 
             // данные
-            cQuery = string.Format("execute m_exec_squery_var {0},'','', '@dDate=''{1}'''", this.LinkReport, SqlText(SqlText(DateReport)));
-            this.DS = SqlCommon.ExecuteDataSet(SqlCommon.getConnString(this.Server, this.Database), cQuery);
+            SqlCommand cmd = new SqlCommand(string.Format("execute m_exec_squery_var @LinkRep,'','', '@dDate=''{0}'''", SqlText(SqlText(DateReport))));
+            cmd.Parameters.AddWithValue("@LinkRep", this.LinkReport);
+            using (SqlConnection conn = SqlCommon.NewSqlConnection(this.Server, this.Database))
+            {
+                this.DS = SqlCommon.ExecuteDataSet(conn, cmd);
+            }
             if ((this.DS == null) || (this.DS.Tables.Count == 0) || (this.DS.Tables[0].Rows.Count == 0))
             {
                 this.DS = null;

@@ -100,7 +100,7 @@ namespace Allabex.MCUB.Models
         {
             string query = string.Format(@"
 								declare @orders int
-								select @orders=max([orders]) from mcub_module_elements where module_id={1}
+								select @orders=max([orders]) from mcub_module_elements where module_id={2}
 								set @orders=isnull(@orders,0)
 								set @orders=@orders+1
 								insert into mcub_module_elements([title],[type],[module_id],[orders],[server],[db],[height],[width],[value])

@@ -130,8 +130,8 @@ namespace Allabex.MCUB.Core
 				int width = 1024;
 				if (HttpContext.Current.Request.Cookies["mcub_scrwidth"] == null)
 					return width;
-				int.TryParse(HttpContext.Current.Request.Cookies["mcub_scrwidth"].Value, out width);
-				return width;
+				int value;
+				return int.TryParse(HttpContext.Current.Request.Cookies["mcub_scrwidth"].Value, out value) ? value : width;
 			}
 		}
 
@@ -145,8 +145,8 @@ namespace Allabex.MCUB.Core
 				int height = 600;
 				if (HttpContext.Current.Request.Cookies["mcub_scrheight"] == null)
 					return height;
-				int.TryParse(HttpContext.Current.Request.Cookies["mcub_scrheight"].Value, out height);
-				return height;
+				int value;
+				return int.TryParse(HttpContext.Current.Request.Cookies["mcub_scrheight"].Value, out value) ? value : height;
 			}
 		}
 

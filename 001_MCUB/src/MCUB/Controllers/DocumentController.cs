@@ -35,6 +35,7 @@ namespace Allabex.MCUB.Controllers
 		{
 
 			ModuleElement moduleElement = ModuleElement.ById(moduleElementId);
+			if (moduleElement == null) throw new HttpException("Меню с таким ID не найдено");
 			if (moduleElement.Type != ModuleElementsTypes.DocumentList)
 			{
 				throw new ArgumentException("Параметр задан неверно", "moduleElement");

@@ -109,11 +109,11 @@ namespace Allabex.MCUB.Core
 		public static string replaceCsIS(string source, string oldVal, string newVal)
 		{
 			string newVariable = source;
-			int index = newVariable.ToUpper().IndexOf(oldVal.ToUpper());
+			int index = oldVal.Length == 0 ? -1 : newVariable.ToUpper().IndexOf(oldVal.ToUpper());
 			while (index > -1)
 			{
 				newVariable = newVariable.Substring(0, index) + newVal + newVariable.Substring(index + (oldVal.Length));
-				index = newVariable.ToUpper().IndexOf(oldVal.ToUpper());
+				index = newVariable.ToUpper().IndexOf(oldVal.ToUpper(), index + newVal.Length);
 			}
 			return newVariable;
 		}
@@ -157,8 +157,8 @@ namespace Allabex.MCUB.Core
 				{
 					b = replaceCsIS(b, dr["nastr"].ToString().Trim(), dr["value"].ToString().Trim());
 				}
-				b = replaceCsIS(b, "REPMAKER_FORMAT", "3");
 			}
+			b = replaceCsIS(b, "REPMAKER_FORMAT", "3");
 			return b;
 		}
 		private static string replParam(string str, DataTable dt, int mode)
@@ -248,11 +248,13 @@ namespace Allabex.MCUB.Core
 			pArr = print.Split(',');
 			string tmp = "#table";
 			string queryIn = "";
+			SqlParameter[] links = new SqlParameter[pArr.Length];
 			int i = 0;
 			foreach (string p in pArr)
 			{
 				i++;
-				queryIn += string.Format("INSERT INTO {0} (link,REC_ORDER) VALUES({1},{2})\r\n", tmp, p, i.ToString());
+				queryIn += string.Format("INSERT INTO {0} (link,REC_ORDER) VALUES(@link{1},{1})\r\n", tmp, i.ToString());
+				links[i - 1] = new SqlParameter("@link" + i, p);
 			}
 			query = query.Replace("[m.TempTable]", tmp);
 			if (!query.Trim().ToLower().StartsWith("create") && !query.Trim().ToLower().StartsWith("select ") && !query.Trim().ToLower().StartsWith("declare ") && !query.Trim().ToLower().StartsWith("execute ") && !query.Trim().ToLower().StartsWith("exec "))
@@ -265,7 +267,7 @@ namespace Allabex.MCUB.Core
 			}
 			query = string.Format("CREATE TABLE {0}(link int, REC_ORDER int)\r\n", tmp) + queryIn + query + string.Format("\r\n DROP TABLE {0}", tmp);
 			query = query.Replace("\"", "''");
-			ds = SqlCommon.GetDS(query, sc);
+			ds = SqlCommon.GetDS(query, sc, links);
 			if (ds != null)
 			{
 				foreach (DataTable dt in ds.Tables)
@@ -288,15 +290,17 @@ namespace Allabex.MCUB.Core
 			string[] pArr = print.Split(',');
 			string RID = System.Guid.NewGuid().ToString();
 			string queryIn = "";
+			SqlParameter[] links = new SqlParameter[pArr.Length];
 			int i = 0;
 			foreach (string p in pArr)
 			{
 				i++;
-				queryIn += string.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',{1})\r\n", RID, p);
+				queryIn += string.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',@link{1})\r\n", RID, i);
+				links[i - 1] = new SqlParameter("@link" + i, p);
 			}
 			query = string.Format("Declare @RID uniqueidentifier\r\n set @RID='{0}'\r\n Declare @ObjCode varchar(30)\r\n set @ObjCode='{1}'\r\n", RID, doc_code) + queryIn + query;
 			query = query.Replace("\"", "''");
-			ds = SqlCommon.GetDS(query, sc);
+			ds = SqlCommon.GetDS(query, sc, links);
 			if (ds != null)
 			{
 				foreach (DataTable dt in ds.Tables)

@@ -81,11 +81,11 @@ namespace Allabex.MCUB.Models
 			string modules = "";
 			foreach (Module module in Modules)
 			{
-				modules += string.Format("<li id='id_mod{0}' class='typeModule'><a href='javascript:showModule({0})'>{1}</a>", module.Id, module.Title);
+				modules += string.Format("<li id='id_mod{0}' class='typeModule'><a href='javascript:showModule({0})'>{1}</a>", module.Id, System.Web.HttpUtility.HtmlEncode(module.Title));
 				modules += "<ul>";
 				foreach (ModuleElement elem in module.Elements)
 				{
-					modules += string.Format("<li id='id_elem{0}' class='typeElement'><a href='javascript:showElement({0})'>{1}</a></li>", elem.Id, elem.Title);
+					modules += string.Format("<li id='id_elem{0}' class='typeElement'><a href='javascript:showElement({0})'>{1}</a></li>", elem.Id, System.Web.HttpUtility.HtmlEncode(elem.Title));
 				}
 				modules += "</ul>";
 				modules += "</li>";

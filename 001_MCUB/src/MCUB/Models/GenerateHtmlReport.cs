@@ -287,7 +287,7 @@ base=queryParam('base',document.location.href);
 </frameset>
 </html>";
 			info = new FileInfo(PathProvider.MapPhisical("TEMP/CustomReport/cr") + link + "_fs.html");
-			sw = new StreamWriter(info.FullName, false, Encoding.Default);
+			sw = new StreamWriter(info.FullName, false, Encoding.UTF8);
 			sw.Write(fstext);
 			sw.Close();
 			string path = Base.Vars.BaseAppPath + "TEMP/CustomReport/cr" + link + "_fs.html";

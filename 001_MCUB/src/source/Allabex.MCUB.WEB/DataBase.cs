@@ -119,12 +119,12 @@ namespace Allabex.MCUB
         /// <param name="fieldValue"></param>
         public static void SetObjectPropertyValue(string aObject, string objectField, string fieldValue)
         {
-            ExecuteNonQuery(string.Format("exec set_val '{0}', '{1}', 0, '{2}'", EscapeLiteral(aObject), EscapeLiteral(objectField), fieldValue.Replace("'", "''")));
+            ExecuteNonQuery(string.Format("exec set_val '{0}', '{1}', 0, '{2}'", EscapeLiteral(aObject), EscapeLiteral(objectField), EscapeLiteral(fieldValue)));
         }
 
         public static void SetObjectPropertyValue(string nProcedure, string aObject, string objectField, string fieldValue)
         {
-            ExecuteNonQuery(string.Format("exec {0} @ObjCode='{1}', @PropCode='{2}', @Value='{3}'", nProcedure, EscapeLiteral(aObject), EscapeLiteral(objectField), fieldValue.Replace("'", "''")));
+            ExecuteNonQuery(string.Format("exec {0} @ObjCode='{1}', @PropCode='{2}', @Value='{3}'", nProcedure, EscapeLiteral(aObject), EscapeLiteral(objectField), EscapeLiteral(fieldValue)));
         }
 
         public static void SQLCheckRegistration(SqlConnection sqlConnection)
@@ -426,7 +426,10 @@ namespace Allabex.MCUB
                 throw ex;
             }
 
-            return ExecuteDataSetByDataReader(sqlIdr, false);
+            using (sqlIdr)
+            {
+                return ExecuteDataSetByDataReader(sqlIdr, false);
+            }
         }
 
         public static DataSetInfo ExecuteDataSetByDataReader(SqlConnection sqlConnection, string queryString, bool useTableIdx)
@@ -447,7 +450,10 @@ namespace Allabex.MCUB
                 CorrectSqlExceptionHelpLink(ex);
                 throw ex;
             }            
-            return ExecuteDataSetByDataReader(sqlIdr, useTableIdx);
+            using (sqlIdr)
+            {
+                return ExecuteDataSetByDataReader(sqlIdr, useTableIdx);
+            }
         }
 
         public static DataSetInfo ExecuteDataSetByDataReader(SqlDataReader sqlDataReader, bool useIdxTable)
@@ -555,7 +561,7 @@ namespace Allabex.MCUB
             }
         }
 
-        public static DataSet GetDS(string strComm, SqlConnection sc)
+        public static DataSet GetDS(string strComm, SqlConnection sc, params SqlParameter[] parameters)
         {
             DataSet result = new DataSet();
             try
@@ -565,6 +571,7 @@ namespace Allabex.MCUB
                 SqlDataAdapter da = new SqlDataAdapter("SET ANSI_NULLS ON SET ARITHABORT ON SET CONCAT_NULL_YIELDS_NULL ON SET ANSI_PADDING ON SET ANSI_WARNINGS ON SET NUMERIC_ROUNDABORT OFF " + strComm, sc);
                 da.AcceptChangesDuringFill = false;
                 da.SelectCommand.CommandTimeout = 1000000;
+                da.SelectCommand.Parameters.AddRange(parameters);
                 da.Fill(result);
             }
             catch (SqlException ex)
@@ -595,6 +602,19 @@ namespace Allabex.MCUB
                                            ex.Procedure, ex.Number), ex);
                 CorrectSqlExceptionHelpLink(ex);
                 throw ex;
+            }
+        }
+        /// <summary>
+        /// Значение первого столбца первой строки команды с параметрами
+        /// </summary>
+        public static string ExecuteScalar(SqlCommand sqlCommand)
+        {
+            using (SqlConnection conn = NewSqlConnection(Base.Vars.ConnectionString))
+            {
+                sqlCommand.Connection = conn;
+                sqlCommand.CommandTimeout = 100;
+                object result = sqlCommand.ExecuteScalar();
+                return result != null ? result.ToString() : null;
             }
         }
         #endregion

@@ -87,9 +87,12 @@ namespace Allabex.MCUB.Models
                 return false;
             }
 
-            // построение цвета
-            int clr = Convert.ToInt32(color.TrimStart('#'), 16);
-            Color = Color.FromArgb(clr);
+            // построение цвета (непрозрачного)
+            if (color != "")
+            {
+                int clr = Convert.ToInt32(color.TrimStart('#'), 16);
+                Color = Color.FromArgb(255, Color.FromArgb(clr));
+            }
 
             return Load(indicator, Date, Period, Type);
         }

@@ -19,7 +19,7 @@ namespace Allabex.MCUB
 
 			foreach (Match m in matches)
 			{
-				_dict.Add(m.Groups[1].Value, m.Groups[2].Value);
+				_dict[m.Groups[1].Value] = m.Groups[2].Value;
 			}
 		}
 

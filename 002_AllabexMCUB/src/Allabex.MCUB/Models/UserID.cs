@@ -12,7 +12,7 @@ namespace Allabex.MCUB
     [Serializable]
     public class UserID
     {
-        private Dictionary<string, string> userParams;
+        private Dictionary<string, string> userParams = new Dictionary<string, string>();
         private string server = "";
         private string database = "";
         private string name = "";

@@ -14,7 +14,7 @@ namespace Allabex.MCUB.Core
     /// <returns></returns>
     public static string RepGenCashe()
     {
-      string folder = string.Format( "{0}/TEMP/RepGenCashe",MapPhisical( "TEMP" ) );
+      string folder = string.Format( "{0}/RepGenCashe",MapPhisical( "TEMP" ) );
       try
       {
         if ( !Directory.Exists( folder ) )

@@ -31,6 +31,13 @@ namespace Allabex.MCUB.Core
                 string[] dt = date.Split('.');
                 return string.Format("{0}{1}{2}", dt[2], dt[1], dt[0]);
             }
+            //Пришла дата в формате ДД.ММ.ГГГГ
+            if (df == DF.DMYP)
+            {
+                if (date.Length != 10 || date.IndexOf('.') != 2 || date.LastIndexOf('.') != 5) return "";
+                string[] dt = date.Split('.');
+                return string.Format("{0}{1}{2}", dt[0], dt[1], dt[2]);
+            }
             return "";
         }
         /// <summary>
@@ -58,6 +65,15 @@ namespace Allabex.MCUB.Core
                 if (date.Length != 10 || date.IndexOf('.') != 4 || date.LastIndexOf('.') != 7) return "";
                 string[] dt = date.Split('.');
                 return string.Format("{0}.{1}.{2}", dt[2], dt[1], dt[0]);
+            }
+            //Пришла дата в формате ДДММГГГГ
+            if (df == DF.DMY)
+            {
+                if (date.Length != 8) return "";
+                string D = date.Substring(0, 2);
+                string M = date.Substring(2, 2);
+                string Y = date.Substring(4, 4);
+                return string.Format("{0}.{1}.{2}", D, M, Y);
             }
             return "";
         }
@@ -94,7 +110,7 @@ namespace Allabex.MCUB.Core
         /// <returns></returns>
         public static string ConvertToDMYP(DateTime dt)
         {
-            return string.Format("{0}.{1}.{2}", dt.Day, dt.Month, dt.Year);
+            return string.Format("{0:00}.{1:00}.{2}", dt.Day, dt.Month, dt.Year);
         }
 
         /// <summary>

@@ -125,19 +125,21 @@ namespace Allabex.MCUB
 		{
 			get
 			{
-                if (_parameters == null)
+                Hashtable parameters = _parameters;
+                if (parameters == null)
 				{
-					_parameters = new Hashtable();
+					parameters = new Hashtable();
 					DataSet ds = SqlCommon.ExecuteDataSet("SELECT [key],[value] FROM mcub_parameters");
 					if(ds.Tables.Count==1)
 					{
 						foreach(DataRow dr in ds.Tables[0].Rows)
 						{
-							_parameters[dr["key"]] = dr["value"];
+							parameters[dr["key"]] = dr["value"];
 						}
 					}					
+					_parameters = parameters;
 				}
-                return _parameters;
+                return parameters;
 			}
 		}
 		public static String GetParam(string key, string def = "")
@@ -168,16 +170,20 @@ namespace Allabex.MCUB
 			get
 			{ 
 				var key = "SessionTrash_" + HttpContext.Current.Session.SessionID;
-				if(!(Trash[key] is Hashtable))
+				lock (Trash)
 				{
-					Trash[key] = new Hashtable();
+					if(!(Trash[key] is Hashtable))
+					{
+						Trash[key] = new Hashtable();
+					}
+					return Trash[key] as Hashtable;
 				}
-				return Trash[key] as Hashtable;
 			}
 		}
+        [ThreadStatic]
         public static Hashtable requestTrash;
 		/// <summary>
-		/// Хранилище для передачи данных в пределах запроса
+		/// Хранилище для передачи данных в пределах запроса (свое у каждого потока, обрабатывающего запрос)
 		/// Очищается методом Init
 		/// </summary>
 		public static Hashtable RequestTrash

@@ -19,7 +19,7 @@ namespace Allabex.MCUB.Models
 		public static string SvodAshx = string.IsNullOrEmpty(ConfigurationManager.AppSettings["SvodService"]) ?
 				"http://svod-server.example/svod0/ebudget.ashx" : ConfigurationManager.AppSettings["SvodService"];
 		private static Dictionary<long, long> _bcorrbkssvod = null;
-		private static Dictionary<int, object> _GetSvodFormsForBCorr_dict = new Dictionary<int, object>();
+		private static System.Collections.Concurrent.ConcurrentDictionary<int, object> _GetSvodFormsForBCorr_dict = new System.Collections.Concurrent.ConcurrentDictionary<int, object>();
 		public class BudgetTreeDBStruct
 		{
 			public int link;
@@ -172,12 +172,12 @@ namespace Allabex.MCUB.Models
 		{
 			if (_bcorrbkssvod != null) return _bcorrbkssvod;
 			DataSet DS1=SqlCommon.ExecuteDataSet("select * from mcub_eb_bcorrs");
-			_bcorrbkssvod = new Dictionary<long, long>();
+			var bcorrbkssvod = new Dictionary<long, long>();
 			foreach (DataRow dr in DS1.Tables[0].Rows)
 			{
-				_bcorrbkssvod[(long)dr["bks_bcorr"]] = (long)dr["svod_bcorr"];
+				bcorrbkssvod[(long)dr["bks_bcorr"]] = (long)dr["svod_bcorr"];
 			}
-			return _bcorrbkssvod;
+			return _bcorrbkssvod = bcorrbkssvod;
 		}
 
 		public static Dictionary<long, string> GetBCorrsToCompare()
@@ -210,12 +210,15 @@ namespace Allabex.MCUB.Models
 			}
 			else
 			{
-				WebClient client = new WebClient();
-				string downloadedString = client.DownloadString(string.Format("{0}?getForms={1}",SvodAshx,periodType));
-				if (!client.ResponseHeaders["Content-Type"].ToLower().Contains("json"))
+				string downloadedString;
+				using (WebClient client = new WebClient())
 				{
-					result.Data = new f<string>("Ошибка при загрузке данных");
-					return result;
+					downloadedString = client.DownloadString(string.Format("{0}?getForms={1}",SvodAshx,periodType));
+					if (!client.ResponseHeaders["Content-Type"].ToLower().Contains("json"))
+					{
+						result.Data = new f<string>("Ошибка при загрузке данных");
+						return result;
+					}
 				}
 				JavaScriptSerializer js = new JavaScriptSerializer();
 				object res1 = js.Deserialize<object>(downloadedString);
@@ -268,7 +271,7 @@ namespace Allabex.MCUB.Models
 	    ""attr"" : {{ ""id"" : ""{0}""}},
 	    ""state"" : ""closed"", 
 	    ""children"" : {1}
-	}},", st.id, GetAllDataJSON(st.link), st.name.Replace('"', '\''));
+	}},", st.id, GetAllDataJSON(st.link), (st.name ?? "").Replace('"', '\''));
 				else
 					res += string.Format(
 								@"{{
@@ -377,7 +380,7 @@ namespace Allabex.MCUB.Models
 			ImageUrl = GetLocalTwitterImage(ProfileImageUrl);
 			IsRead = (bool)dr["IsRead"];
 			Text = Regex.Replace(Text, @"@\w+\s*", "");
-			Text = Regex.Replace(Text, @"https?://[^\s]+", "<a href=\"$0\">$0</a>");
+			Text = Regex.Replace(System.Web.HttpUtility.HtmlEncode(Text), @"https?://[^\s]+", "<a href=\"$0\">$0</a>");
 		}
 	}
 }

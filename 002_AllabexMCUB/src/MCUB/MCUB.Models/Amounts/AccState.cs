@@ -66,7 +66,7 @@ namespace Allabex.MCUB.Models
             var modelreturn = new List<Dictionary<string, object>>();
 
             // Найдем строки удовл. условию
-            var found = drows.Where( x => (x[QType] as string).Contains( Query ) );
+            var found = drows.Where( x => (x[QType] as string ?? "").Contains( Query ?? "" ) );
             // Найдем, сколько их
             Total = found.Count();
 
@@ -154,16 +154,16 @@ namespace Allabex.MCUB.Models
             #endregion
 
             query = @"
-				declare @RID uniqueidentifier set @RID='758D9D02-142E-405D-AB85-1DD39E30C394'
+				declare @RID uniqueidentifier set @RID=newid()
 						
 				INSERT [dbo].[Sys_Control_Corr_Acc](RID,account,baccount,corr)
 					select @RID,{1},{2},{3}
 
-				EXECUTE [dbo].[AccStateShow] @RID = '758D9D02-142E-405D-AB85-1DD39E30C394',
+				EXECUTE [dbo].[AccStateShow] @RID = @RID,
 					@nLink = {0}, @cEndDate = '{4}'
 
 				DELETE FROM [dbo].[Sys_Control_Corr_Acc] WHERE [rid] =
-					'758D9D02-142E-405D-AB85-1DD39E30C394'
+					@RID
 
 				-- Поля
 				EXECUTE [dbo].[AccStateShow] @nLink = {0}
@@ -191,7 +191,7 @@ namespace Allabex.MCUB.Models
                 foreach( DataRow row in colNames.Rows )
                 {
                     if( "checked".CompareTo(row["field_data"]) != 0 )
-                        table += "<th>" + row["title"].ToString() + "</th>";
+                        table += "<th>" + System.Web.HttpUtility.HtmlEncode(row["title"].ToString()) + "</th>";
                 }
                 table += "</tr>";
                 var totalrow = tableData.NewRow();
@@ -222,7 +222,7 @@ namespace Allabex.MCUB.Models
                             }
                             else
                                 table += string.Format( "<td>{0}</td>", 
-                                    string.IsNullOrEmpty(value) ? "&nbsp;" : value );
+                                    string.IsNullOrEmpty(value) ? "&nbsp;" : System.Web.HttpUtility.HtmlEncode(value) );
                         }
                     }
 
@@ -281,7 +281,7 @@ namespace Allabex.MCUB.Models
                 colNames = ds.Tables[0];
             }
 
-            DataRow[] drColLink = colNames.Select("", "order_number");
+            DataRow[] drColLink = colNames != null ? colNames.Select("", "order_number") : null;
 
             string table = "";
             if( colNames != null && colNames.Rows.Count > 0 )
@@ -293,7 +293,7 @@ namespace Allabex.MCUB.Models
                 foreach( DataRow row in drColLink )
                 {
                     if( "checked".CompareTo(row["field_data"]) != 0 )
-                        table += "<th>" + row["title"].ToString() + "</th>";
+                        table += "<th>" + System.Web.HttpUtility.HtmlEncode(row["title"].ToString()) + "</th>";
                 }
                 table += "</tr>";
                 var totalrow = tableData.NewRow();
@@ -307,7 +307,7 @@ namespace Allabex.MCUB.Models
                     table += string.Format("<tr class=\"row{0}\">", iRow);
                     iRow = 1 - iRow;
                     // Текст
-                    var bk_name = row[ "bk_name" ].ToString().Replace( "'", "").Replace(" ","&nbsp;");
+                    var bk_name = System.Web.HttpUtility.HtmlEncode(row[ "bk_name" ].ToString().Replace( "'", "")).Replace(" ","&nbsp;");
                     table += string.Format( "<td style='overflow:hidden' width='300'><acronym title='{0}'>{0}</acronym></td>", bk_name );
                     foreach( DataRow rowName in drColLink )
                     {
@@ -326,7 +326,7 @@ namespace Allabex.MCUB.Models
                             }
                             else
                                 table += string.Format(  "<td>{0}</td>", 
-                                    string.IsNullOrEmpty( value ) ? "&nbsp;" : value );
+                                    string.IsNullOrEmpty( value ) ? "&nbsp;" : System.Web.HttpUtility.HtmlEncode( value ) );
                         }
                     }
 
@@ -355,11 +355,12 @@ namespace Allabex.MCUB.Models
                 table += "</tr>";
                 table += "</table>";
             }
+            DataRow corrRow = ds != null && ds.Tables.Count > 2 && ds.Tables[2].Rows.Count > 0 ? ds.Tables[2].Rows[0] : null;
             return new Dictionary<string, object>
             {
                 {"table", table},
-                {"corrname", ds.Tables[2].Rows[0]["corr_name"] as string },
-                {"corr", Convert.ToInt64(ds.Tables[2].Rows[0]["corr"])}
+                {"corrname", corrRow == null ? null : corrRow["corr_name"] as string },
+                {"corr", corrRow == null ? 0L : Convert.ToInt64(corrRow["corr"])}
             };
         }
 

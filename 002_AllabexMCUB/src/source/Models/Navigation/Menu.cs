@@ -50,7 +50,7 @@ namespace Allabex.MCUB.Models
             {
                 if (m.Parent == ID)
                 {
-                    res += "<li id='id" + m.Id + "' class='type" + (m.IsFolder ? "Folder" : "Node") + "'><a href='javascript:showMenuItem(" + m.Id + ")'>" + m.Title + "</a>" + GetMenuTree(m.Id);
+                    res += "<li id='id" + m.Id + "' class='type" + (m.IsFolder ? "Folder" : "Node") + "'><a href='javascript:showMenuItem(" + m.Id + ")'>" + HttpUtility.HtmlEncode(m.Title) + "</a>" + GetMenuTree(m.Id);
                     if (!m.IsFolder)
                     {
                         res += "<ul>";
@@ -196,16 +196,16 @@ namespace Allabex.MCUB.Models
         public int DeleteMenuItem(string nodeId)
         {
             int result = 0;
-            string childCountSql = string.Format(@"declare @folder bit
+            SqlCommand childCountSql = Command(@"declare @folder bit
 				declare @count int
-				select @folder=is_folder from mcub_menu where id={0}
+				select @folder=is_folder from mcub_menu where id=@p0
 				if(@folder=0)
 					begin
 						set @count=0
 					end
 				else
 					begin
-						select @count=count(id) from mcub_menu where parent={0}
+						select @count=count(id) from mcub_menu where parent=@p0
 					end
 				select @count", nodeId);
             int childCount = Convert.ToInt32(SqlCommon.ExecuteScalar(childCountSql));
@@ -215,14 +215,14 @@ namespace Allabex.MCUB.Models
             }
             else
             {
-                int moduleCount = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select count(id) from mcub_modules where menu_id={0}", nodeId)));
+                int moduleCount = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("select count(id) from mcub_modules where menu_id=@p0", nodeId)));
                 if (moduleCount > 0)
                 {
                     result = -2; //есть модули
                 }
                 else
                 {
-                    SqlCommon.ExecuteNonQuery(string.Format("delete from mcub_menu where [id]={0}", nodeId));
+                    SqlCommon.ExecuteSQLCommand(Command("delete from mcub_menu where [id]=@p0", nodeId));
                 }
             }
             return result;
@@ -235,14 +235,14 @@ namespace Allabex.MCUB.Models
         public bool DeleteModule(string nodeId)
         {
             bool result = true;
-            int childCount = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select count(id) from mcub_module_elements where module_id={0}", nodeId)));
+            int childCount = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("select count(id) from mcub_module_elements where module_id=@p0", nodeId)));
             if (childCount > 0)
             {
                 result = false; //есть дочерние элементы
             }
             else
             {
-                SqlCommon.ExecuteNonQuery(string.Format("delete from mcub_modules where [id]={0}", nodeId));
+                SqlCommon.ExecuteSQLCommand(Command("delete from mcub_modules where [id]=@p0", nodeId));
             }
             return result;
         }
@@ -253,7 +253,7 @@ namespace Allabex.MCUB.Models
         /// <returns></returns>
         public bool DeleteElement(string nodeId)
         {
-            SqlCommon.ExecuteNonQuery(string.Format("delete from mcub_module_elements where [id]={0}", nodeId));
+            SqlCommon.ExecuteSQLCommand(Command("delete from mcub_module_elements where [id]=@p0", nodeId));
             return true;
         }
         /// <summary>
@@ -262,6 +262,16 @@ namespace Allabex.MCUB.Models
         private static string EscapeSql(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+        /// <summary>
+        /// Команда SQL, значения которой передаются параметрами @p0, @p1...
+        /// </summary>
+        private static SqlCommand Command(string sql, params object[] values)
+        {
+            var command = new SqlCommand(sql);
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+            return command;
         }
         /// <summary>
         /// Создает новый пункт меню
@@ -314,13 +324,13 @@ select id from mcub_module_elements where [title]='{0}' and [type]={2} and [modu
         public string CreateModule(string moduleName, string contID, string menuID)
         {
             string sql = "declare @orders int";
-            sql += string.Format(@"
-select @orders=max([orders]) from mcub_modules where menu_id={1} and container_id={2}
+            sql += @"
+select @orders=max([orders]) from mcub_modules where menu_id=@p1 and container_id=@p2
 set @orders=isnull(@orders,0)
 set @orders=@orders+1
-insert into mcub_modules([title],[height],[menu_id],[orders],[container_id]) values('{0}',0,{1},@orders,{2})
-select id from mcub_modules where [title]='{0}' and [menu_id]={1} and [container_id]={2} and [orders]=@orders", EscapeSql(moduleName), menuID, contID);
-            string newNodeId = SqlCommon.ExecuteScalar(sql);
+insert into mcub_modules([title],[height],[menu_id],[orders],[container_id]) values(@p0,0,@p1,@orders,@p2)
+select id from mcub_modules where [title]=@p0 and [menu_id]=@p1 and [container_id]=@p2 and [orders]=@orders";
+            string newNodeId = SqlCommon.ExecuteScalar(Command(sql, moduleName, menuID, contID));
             return newNodeId;
         }
 
@@ -346,13 +356,13 @@ select id from mcub_modules where [title]='{0}' and [menu_id]={1} and [container
                 shiftedNodeID = shiftedNodeID.Length > 2 ? shiftedNodeID.Substring(2) : shiftedNodeID;
                 if (shiftedNodeID != "-1")
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("declare @orders int select @orders=[orders] from mcub_menu where [id]={0} update mcub_menu set [orders] = [orders] + 1 where parent={1} and [orders]>=@orders select @orders", shiftedNodeID, newParent)));
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=[orders] from mcub_menu where [id]=@p0 update mcub_menu set [orders] = [orders] + 1 where parent=@p1 and [orders]>=@orders select @orders", shiftedNodeID, newParent)));
                 }
                 else
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("declare @orders int select @orders=max([orders]) from mcub_menu where parent={0} select isnull(@orders,0)", newParent))) + 1;
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=max([orders]) from mcub_menu where parent=@p0 select isnull(@orders,0)", newParent))) + 1;
                 }
-                SqlCommon.ExecuteNonQuery(string.Format("update mcub_menu set [parent]={0},[orders]={1} where [id]={2}", newParent, newOrder, menuID));
+                SqlCommon.ExecuteSQLCommand(Command("update mcub_menu set [parent]=@p0,[orders]=@p1 where [id]=@p2", newParent, newOrder, menuID));
                 result = true;
             }
             if (cssClass.Contains("typeElement"))
@@ -363,13 +373,13 @@ select id from mcub_modules where [title]='{0}' and [menu_id]={1} and [container
                 string shiftedElementID = shiftedNodeID.Length > 7 ? shiftedNodeID.Substring(7) : shiftedNodeID;
                 if (shiftedElementID != "-1")
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("declare @orders int select @orders=[orders] from mcub_module_elements where [id]={0} update mcub_module_elements set [orders] = [orders] + 1 where module_id={1} and [orders]>=@orders select @orders", shiftedElementID, newModuleID)));
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=[orders] from mcub_module_elements where [id]=@p0 update mcub_module_elements set [orders] = [orders] + 1 where module_id=@p1 and [orders]>=@orders select @orders", shiftedElementID, newModuleID)));
                 }
                 else
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("declare @orders int select @orders=max([orders]) from mcub_module_elements where module_id={0} select isnull(@orders,0)", newModuleID))) + 1;
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=max([orders]) from mcub_module_elements where module_id=@p0 select isnull(@orders,0)", newModuleID))) + 1;
                 }
-                SqlCommon.ExecuteNonQuery(string.Format("update mcub_module_elements set [module_id]={0},[orders]={1} where [id]={2}", newModuleID, newOrder, elementID));
+                SqlCommon.ExecuteSQLCommand(Command("update mcub_module_elements set [module_id]=@p0,[orders]=@p1 where [id]=@p2", newModuleID, newOrder, elementID));
                 result = true;
             }
             if (cssClass.Contains("typeModule"))
@@ -385,13 +395,13 @@ select id from mcub_modules where [title]='{0}' and [menu_id]={1} and [container
 
                 if (shiftedModuleID != "-1")
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("declare @orders int select @orders=[orders] from mcub_modules where [id]={0} update mcub_modules set [orders] = [orders] + 1 where menu_id={1} and container_id={2} and [orders]>=@orders select @orders", shiftedModuleID, newContID, newMenuID)));
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=[orders] from mcub_modules where [id]=@p0 update mcub_modules set [orders] = [orders] + 1 where menu_id=@p1 and container_id=@p2 and [orders]>=@orders select @orders", shiftedModuleID, newContID, newMenuID)));
                 }
                 else
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("declare @orders int select @orders=max([orders]) from mcub_modules where menu_id={0} and container_id={1} select isnull(@orders,0)", newContID, newMenuID))) + 1;
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=max([orders]) from mcub_modules where menu_id=@p0 and container_id=@p1 select isnull(@orders,0)", newContID, newMenuID))) + 1;
                 }
-                SqlCommon.ExecuteNonQuery(string.Format("update mcub_modules set [menu_id]={0},[container_id]={1},[orders]={2} where [id]={3}", newContID, newMenuID, newOrder, moduleID));
+                SqlCommon.ExecuteSQLCommand(Command("update mcub_modules set [menu_id]=@p0,[container_id]=@p1,[orders]=@p2 where [id]=@p3", newContID, newMenuID, newOrder, moduleID));
                 result = true;
             }
             return result;
@@ -407,14 +417,14 @@ select id from mcub_modules where [title]='{0}' and [menu_id]={1} and [container
         /// <returns></returns>
         public object[] SaveMenuItem(string id, string name, bool isFolder, string ico, int templID)
         {
-            string oldisFolder = SqlCommon.ExecuteScalar(string.Format("select is_folder from mcub_menu where id={0}", id));
-            string oldtitle = SqlCommon.ExecuteScalar(string.Format("select title from mcub_menu where id={0}", id));
-            int oldTempl = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select template_id from mcub_menu where id={0}", id)));
-            SqlCommon.ExecuteNonQuery(string.Format(@"declare @old table (ord int identity(1,1), menuId int, containerId int, templateId int)
+            string oldisFolder = SqlCommon.ExecuteScalar(Command("select is_folder from mcub_menu where id=@p0", id));
+            string oldtitle = SqlCommon.ExecuteScalar(Command("select title from mcub_menu where id=@p0", id));
+            int oldTempl = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("select template_id from mcub_menu where id=@p0", id)));
+            SqlCommon.ExecuteSQLCommand(Command(@"declare @old table (ord int identity(1,1), menuId int, containerId int, templateId int)
 declare @new table (ord int identity(1,1), menuId int, containerId int, templateId int)
 declare @menuId int, @newTemplId int
-set @menuId = {4}
-set @newTemplId = {3}
+set @menuId = @p4
+set @newTemplId = @p3
 insert @old (menuId, containerId, templateId)
 select m.id, c.id, c.template_id
 from mcub_menu m
@@ -444,7 +454,7 @@ left join @new n on n.ord = o.ord
 left join @new nr on nr.ord = 1 -- либо подзапрос с поиском максимального ид в новых контейнерах
 where n.ord is null
 
-update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where id={4}", EscapeSql(name), (isFolder ? 1 : 0), EscapeSql(ico), templID, id));//Обновляем название и признак папка
+update mcub_menu set title=@p0, is_folder=@p1,img=@p2,template_id=@p3 where id=@p4", name, (isFolder ? 1 : 0), ico, templID, id));//Обновляем название и признак папка
             return new object[] { (oldisFolder.ToLower() == "true" ? "Folder" : "Node"), (isFolder ? "Folder" : "Node"), oldtitle, oldTempl == templID && oldisFolder == isFolder.ToString() };
         }
         /// <summary>
@@ -456,8 +466,8 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
         /// <returns></returns>
         public string SaveModule(string id, string name, string height)
         {
-            string oldtitle = SqlCommon.ExecuteScalar(string.Format("select title from mcub_modules where id={0}", id));
-            SqlCommon.ExecuteNonQuery(string.Format("update mcub_modules set title='{0}', height={1} where id={2}", EscapeSql(name), height, id));//Обновляем название модуля
+            string oldtitle = SqlCommon.ExecuteScalar(Command("select title from mcub_modules where id=@p0", id));
+            SqlCommon.ExecuteSQLCommand(Command("update mcub_modules set title=@p0, height=@p1 where id=@p2", name, height, id));//Обновляем название модуля
             return oldtitle;
         }
         /// <summary>
@@ -474,8 +484,8 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
         /// <returns></returns>
         public string SaveElement(string id, string name, string type, string height, string width, string serv, string db, string value)
         {
-            string oldtitle = SqlCommon.ExecuteScalar(string.Format("select title from mcub_module_elements where id={0}", id));
-            SqlCommon.ExecuteNonQuery(string.Format("update mcub_module_elements set title='{0}', type={1}, height={2}, width={3}, server='{4}', db='{5}', value='{6}' where id={7}", name.Replace("'", "''"), type, height, width, EscapeSql(serv), EscapeSql(db), value.Replace("'", "''"), id));//Обновляем данные элемента
+            string oldtitle = SqlCommon.ExecuteScalar(Command("select title from mcub_module_elements where id=@p0", id));
+            SqlCommon.ExecuteSQLCommand(Command("update mcub_module_elements set title=@p0, type=@p1, height=@p2, width=@p3, server=@p4, db=@p5, value=@p6 where id=@p7", name, type, height, width, serv, db, value, id));//Обновляем данные элемента
             return oldtitle;
         }
         /// <summary>

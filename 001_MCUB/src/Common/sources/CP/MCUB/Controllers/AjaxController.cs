@@ -251,7 +251,7 @@ namespace Allabex.MCUB.Controllers
 									</td>
 									<td>
 										<select size='1' id='templateControl' style='width:95%'>
-											<option disabled>Выберите шаблон</option>", menuItem.Title, menuItem.IsFolder? "checked='checked'" : "", menuItem.Img);
+											<option disabled>Выберите шаблон</option>", Server.HtmlEncode(menuItem.Title), menuItem.IsFolder? "checked='checked'" : "", Server.HtmlEncode(menuItem.Img));
 			var listTemplates = new TemplateList();
 			foreach (var key in listTemplates.ListTemplates.Keys)
 			{
@@ -353,7 +353,7 @@ namespace Allabex.MCUB.Controllers
 								</tr>
 							</table>
 										<input type='button' id='buttonSave' value='Сохранить' onclick='SaveModule();'/>
-										",m.Title, m.Height, m.Id, 0, "Module");
+										",Server.HtmlEncode(m.Title), m.Height, m.Id, 0, "Module");
 			return Json(result, JsonRequestBehavior.AllowGet);
 		}
 
@@ -391,7 +391,7 @@ namespace Allabex.MCUB.Controllers
 									</td>
 									<td>
 										<select size='1' id='typeControl' style='width:95%'>
-											<option disabled>Выберите тип</option>", element.Title, element.Height, element.Width);
+											<option disabled>Выберите тип</option>", Server.HtmlEncode(element.Title), element.Height, element.Width);
             foreach (var t in ModuleElement.Types )
             {
                 result += string.Format("<option {0} value='{1}'>{2}</option>", element.Type == t ? "selected" : "", (int)t, t);
@@ -444,7 +444,7 @@ namespace Allabex.MCUB.Controllers
 	<table id='flex11' style='display:none'></table>
 	</div>
 										<input type='button' id='buttonSave' value='Сохранить' onclick='SaveElement();'/>
-										", element.Server,element.Database,element.Value.Replace("'","\\'"), element.Id, 0, "Element");
+										", Server.HtmlEncode(element.Server),Server.HtmlEncode(element.Database),Server.HtmlEncode(element.Value), element.Id, 0, "Element");
 			return Json(result, JsonRequestBehavior.AllowGet);
 
 		}
@@ -516,7 +516,7 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
 		public ActionResult SaveElement(string id, string name, string type, string height, string width, string serv, string db, string value)
 		{
 			string oldtitle = SqlCommon.ExecuteScalar(string.Format("select title from mcub_module_elements where id={0}", SqlNumber(id)));
-			SqlCommon.ExecuteNonQuery(string.Format("update mcub_module_elements set title='{0}', type={1}, height={2}, width={3}, server='{4}', db='{5}', value='{6}' where id={7}", name.Replace("'","''"), SqlNumber(type),SqlNumber(height),SqlNumber(width),SqlText(serv),SqlText(db),value.Replace("'","''"),SqlNumber(id)));
+			SqlCommon.ExecuteNonQuery(string.Format("update mcub_module_elements set title='{0}', type={1}, height={2}, width={3}, server='{4}', db='{5}', value='{6}' where id={7}", SqlText(name), SqlNumber(type),SqlNumber(height),SqlNumber(width),SqlText(serv),SqlText(db),SqlText(value),SqlNumber(id)));
 			var response = oldtitle;
 			return Json(response, JsonRequestBehavior.AllowGet);
 		}

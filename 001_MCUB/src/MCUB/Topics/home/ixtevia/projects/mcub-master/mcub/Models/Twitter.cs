@@ -27,7 +27,7 @@ namespace Allabex.MCUB.Models
 			{
 				if (_clientinfo == null)
 				{
-					_clientinfo = new TwitterClientInfo {ClientName = Base.GetParam("Twitter.ConsumerKey", "mcub"), ConsumerKey = Base.GetParam("Twitter.ConsumerKey", ""), ConsumerSecret = Base.GetParam("Twitter.ConsumerSecret", "")};
+					_clientinfo = new TwitterClientInfo {ClientName = Base.GetParam("Twitter.ClientName", "mcub"), ConsumerKey = Base.GetParam("Twitter.ConsumerKey", ""), ConsumerSecret = Base.GetParam("Twitter.ConsumerSecret", "")};
 				}
 				return _clientinfo;
 			}
@@ -86,7 +86,7 @@ namespace Allabex.MCUB.Models
 
 		public bool DoAccess(string pin, string PublicToken, string SecretToken)
 		{
-			var requestService = new TwitterService(new TwitterClientInfo { ClientName = Base.GetParam("Twitter.ConsumerKey", "mcub"), ConsumerKey = Base.GetParam("Twitter.ConsumerKey", ""), ConsumerSecret = Base.GetParam("Twitter.ConsumerSecret", "") });
+			var requestService = new TwitterService(new TwitterClientInfo { ClientName = Base.GetParam("Twitter.ClientName", "mcub"), ConsumerKey = Base.GetParam("Twitter.ConsumerKey", ""), ConsumerSecret = Base.GetParam("Twitter.ConsumerSecret", "") });
 			var requestToken = new OAuthToken { Token = PublicToken, TokenSecret = SecretToken };
 			var accessToken = requestService.GetAccessToken(requestToken, pin.Trim());
 
@@ -206,7 +206,7 @@ namespace Allabex.MCUB.Models
 		{
 			var result = new List<TwDirectMessage>();
 			string screenName = Base.Vars.User.GetParam("Twitter.ScreenName", "N/A");
-			long userId = Convert.ToInt64(Base.Vars.User.GetParam("Twitter.UserId", "N/A"));
+			long userId = Convert.ToInt64(Base.Vars.User.GetParam("Twitter.UserId", "0"));
 
 			// Достать 10 последних сообщений, и
 			DataSet rs = SqlCommon.ExecuteDataSet(string.Format(@"SELECT TOP(10) * from mcub_twitter_messages
@@ -291,6 +291,10 @@ namespace Allabex.MCUB.Models
 			long Since = lastStatusId; 
 			//статусы из ленты
 			var result = fluent.Statuses().OnUserTimeline().Since(Since).Request();
+			if (result.IsFailWhale || result.IsTwitterError || result.IsNetworkError)
+			{
+				return false;
+			}
 			var lst = result.AsStatuses().OrderBy(x => x.Id);
 			foreach (var st in lst)
 			{
@@ -304,6 +308,10 @@ namespace Allabex.MCUB.Models
 			
 			//статусы с @упоминаниями
 			result = fluent.Statuses().Mentions().Since(Since).Request();
+			if (result.IsFailWhale || result.IsTwitterError || result.IsNetworkError)
+			{
+				return false;
+			}
 			lst = result.AsStatuses().OrderBy(x => x.Id);
 			
 			foreach (var st in lst)
@@ -330,7 +338,7 @@ namespace Allabex.MCUB.Models
 		{
 			var lsResult = new List<TwStatus>();
 			
-			long userId = Convert.ToInt64(Base.Vars.User.GetParam("Twitter.UserId", "N/A"));
+			long userId = Convert.ToInt64(Base.Vars.User.GetParam("Twitter.UserId", "0"));
 
 			// Достать сообщения и ставим им "прочитано"
 			DataSet rs = SqlCommon.ExecuteDataSet(string.Format(@"SELECT * from mcub_twitter_statuses
