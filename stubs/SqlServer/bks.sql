@@ -81,11 +81,12 @@ insert into accstate_vars (link, name) values (81, 'Остатки по счет
 insert into accstate_vars (link, name) values (82, 'Остатки средств во временном распоряжении')
 insert into gate (object, node_type) select link, 'NODE_DOC_SYS' from s_objects where code in ('DOC_PAYORDER', 'DOC_CONTRACT')
 
--- вариант отчета: шаблон задан формулой
+-- вариант отчета: шаблон задан формулой с настройкой печати EXEC, значение которой содержит ее имя
 insert into object_var (link, code, name, object, link_self)
 	values (1, 'VAR_BUDGET_EXEC', 'Исполнение бюджета на дату', dbo.obj_id('REP_BUDGET_EXEC'), 1)
-insert into object_var_values (link_up, property, value) values (1, dbo.obj_id('SQUERY_REPORT'), '"budget" + "_exec"')
+insert into object_var_values (link_up, property, value) values (1, dbo.obj_id('SQUERY_REPORT'), '"budget" + EXEC')
 insert into print_nastr (var, obj, nastr, value, ftype) values (1, null, 'ORG_NAME', 'Финансовое управление', 'C')
+insert into print_nastr (var, obj, nastr, value, ftype) values (1, null, 'EXEC', '_exec', 'C')
 insert into print_nastr (var, obj, nastr, value, ftype) values (null, 'DOC_PAYORDER', 'ORG_NAME', 'Финансовое управление', 'C')
 insert into print_nastr (var, obj, nastr, value, ftype) values (null, 'DOC_CONTRACT', 'ORG_NAME', 'Финансовое управление', 'C')
 insert into shabl_prop (shabl, prop, value) values ('budget_exec.xlt', 'ORIENTATION', 'LANDSCAPE')
@@ -281,7 +282,7 @@ insert into accstate_fields (var, field_data, title, input_mask, order_number) s
 insert into accstate_fields (var, field_data, title, input_mask, order_number) select link, 'OUTCOME', 'Выбыло', '#,0.00', 4 from accstate_vars
 insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261102', 'ПП-1', 50000, 0)
 insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261110', 'ПП-7', 0, 12500.50)
-insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261120', 'ПП-9', 0, 7300)
+insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261120', 'ПП-9 "аванс"', 0, 7300)
 insert into acc_moves (account, corr, date, number, income, outcome) values (3, 2, '20261215', 'ПП-12', 20000, 0)
 insert into acc_moves (account, corr, date, number, income, outcome) values (3, 3, '20261105', 'ПП-3', 0, 15000)
 

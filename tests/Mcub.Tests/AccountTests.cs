@@ -39,6 +39,7 @@ namespace Mcub.Tests
             Assert.Contains("<th>Дата</th><th>Документ</th><th>Поступило</th><th>Выбыло</th>", table);
             Assert.Contains("<td>10.11.2026</td><td>ПП-7</td><td style=\"text-align:right\">0,00</td><td style=\"text-align:right\">12 500,50</td>", table);
             Assert.DoesNotContain("ПП-12", table);
+            Assert.Contains("<td>ПП-9 &quot;аванс&quot;</td>", table);
             Assert.Contains("<tr class=\"row_sum\"><td>&nbsp;</td><td>&nbsp;</td><td style=\"text-align:right\">50 000,00</td><td style=\"text-align:right\">19 800,50</td></tr>", table);
             Assert.Contains("<td style=\"text-align:right\">70 000,00</td>", Statement(site, element, "31.12.2026"));
         }

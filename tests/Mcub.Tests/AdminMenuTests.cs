@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 using Xunit;
 
@@ -37,6 +38,14 @@ namespace Mcub.Tests
             Assert.Contains("value='srv'", form);
             Assert.Contains(">80</TEXTAREA>", form);
             Assert.Equal(module, site.Json($"/Ajax/GetModuleIdByElemId?elemID={element}").GetInt32());
+
+            // название с кавычками и амперсандом показывается целиком и в дереве, и в форме
+            string named = Site.Unique("Бюджет 'Развитие' & \"План\"");
+            site.Json($"/Ajax/SaveMenuItem?id={folder}&name={Uri.EscapeDataString(named)}&isFolder=true&ico={Uri.EscapeDataString("d'1.png")}&templID=1");
+            Assert.Contains($">{WebUtility.HtmlEncode(named)}</a>", site.GetText("/Admin/Menu"));
+            string menuForm = site.Json($"/Ajax/GetMenuByID?menuId={folder}").GetString();
+            Assert.Contains($"value='{WebUtility.HtmlEncode(named)}'", menuForm);
+            Assert.Contains("value='d&#39;1.png'", menuForm);
         }
 
         [Fact]
@@ -68,13 +77,20 @@ namespace Mcub.Tests
             site.SignIn();
             int page = site.CreatePage(Site.Unique("Страница"));
             int module = site.CreateModule("Старый модуль", page, 1);
-            Assert.Equal("Старый модуль", site.Json($"/Ajax/SaveModule?id={module}&name=Новый&height=150").GetString());
-            Assert.Contains("value='150'", site.Json($"/Ajax/GetModuleByID?moduleId={module}").GetString());
+            Assert.Equal("Старый модуль", site.Json($"/Ajax/SaveModule?id={module}&name={Uri.EscapeDataString("Новый 'главный'")}&height=150").GetString());
+            string moduleForm = site.Json($"/Ajax/GetModuleByID?moduleId={module}").GetString();
+            Assert.Contains("value='150'", moduleForm);
+            Assert.Contains("value='Новый &#39;главный&#39;'", moduleForm);
+            Assert.Contains(">Новый &#39;главный&#39;</a>", site.GetText("/Admin/Menu"));
             int element = site.CreateElement("Старый элемент", module, 0, "");
             var saved = site.Post("/Ajax/SaveElement", ("id", element.ToString()), ("name", "Новый элемент"), ("type", "3"), ("height", "10"),
                 ("width", "20"), ("serv", ""), ("db", ""), ("value", "http://example.test/'q'"));
             Assert.Equal("\"Старый элемент\"", saved.Content.ReadAsStringAsync().Result);
             Assert.Contains("<a href=\"http://example.test/&#39;q&#39;\" target=\"_blank\">Новый элемент</a>", site.GetText($"/Page/Menu/{page}"));
+            Assert.Contains(">http://example.test/&#39;q&#39;</TEXTAREA>", site.Json($"/Ajax/GetElementByID?elementId={element}").GetString());
+            // без названия и значения элемент сохраняется пустым
+            site.Post("/Ajax/SaveElement", ("id", element.ToString()), ("type", "0"), ("height", "0"), ("width", "0")).EnsureSuccessStatusCode();
+            Assert.Contains("></TEXTAREA>", site.Json($"/Ajax/GetElementByID?elementId={element}").GetString());
         }
 
         [Fact]

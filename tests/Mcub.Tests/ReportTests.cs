@@ -14,6 +14,7 @@ namespace Mcub.Tests
             using var site = new Site();
             site.SignIn();
             site.SetDate("01.12.2026");
+            // шаблон варианта - формула с настройкой печати, значение которой содержит ее имя (bks.sql)
             int element = site.CreateElementOnPage(1, "VAR_BUDGET_EXEC");
 
             string frameset = Site.FrameSource(site.GetText($"/ModuleElement/Report/{element}"));
