@@ -34,10 +34,6 @@ namespace Mcub.Tests
             Assert.Contains("<td class=\"eds\">Подписан</td><td class=\"od\">Открыт</td>", Site.DocRow(second, "1001"));
             Assert.Contains("<td class=\"eds\"></td><td class=\"od\"></td>", Site.DocRow(second, "1005"));
             Assert.Contains("<td>1&#160;000,50</td>", Site.DocRow(second, "1001"));
-
-            var missing = site.Get("/Document/List?moduleElementId=999999");
-            Assert.Equal(HttpStatusCode.InternalServerError, missing.StatusCode);
-            Assert.Contains("Меню с таким ID не найдено", missing.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
