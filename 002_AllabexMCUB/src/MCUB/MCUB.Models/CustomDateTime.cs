@@ -33,11 +33,7 @@ namespace Allabex.MCUB.Core
             }
             //Пришла дата в формате ДД.ММ.ГГГГ
             if (df == DF.DMYP)
-            {
-                if (date.Length != 10 || date.IndexOf('.') != 2 || date.LastIndexOf('.') != 5) return "";
-                string[] dt = date.Split('.');
-                return string.Format("{0}{1}{2}", dt[0], dt[1], dt[2]);
-            }
+                return ConvertToDMY(ConvertToYMD(date, df), DF.YMD);
             return "";
         }
         /// <summary>
@@ -68,13 +64,7 @@ namespace Allabex.MCUB.Core
             }
             //Пришла дата в формате ДДММГГГГ
             if (df == DF.DMY)
-            {
-                if (date.Length != 8) return "";
-                string D = date.Substring(0, 2);
-                string M = date.Substring(2, 2);
-                string Y = date.Substring(4, 4);
-                return string.Format("{0}.{1}.{2}", D, M, Y);
-            }
+                return ConvertToDMYP(ConvertToYMD(date, df), DF.YMD);
             return "";
         }
 
