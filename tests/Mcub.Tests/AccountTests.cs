@@ -5,7 +5,7 @@ using Xunit;
 namespace Mcub.Tests
 {
     /// <summary>
-    /// J7: выписка по счету: словарь счетов, таблица выписки с итогами
+    /// Выписка по счету: словарь счетов, таблица выписки с итогами
     /// </summary>
     public class AccountTests
     {

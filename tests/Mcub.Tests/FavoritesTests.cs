@@ -4,7 +4,7 @@ using Xunit;
 namespace Mcub.Tests
 {
     /// <summary>
-    /// J14: избранное и главная страница; J12: параметры
+    /// Избранное и главная страница; параметры
     /// </summary>
     public class FavoritesTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace Mcub.Tests
 {
     /// <summary>
-    /// J1: вход, ошибки входа, сброс сессии
+    /// Вход, ошибки входа, сброс сессии
     /// </summary>
     public class LoginTests
     {

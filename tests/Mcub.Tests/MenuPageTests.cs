@@ -4,7 +4,7 @@ using Xunit;
 namespace Mcub.Tests
 {
     /// <summary>
-    /// J2: страница меню; J3: отдельный модуль; J16: страница ошибки
+    /// Страница меню; отдельный модуль; страница ошибки
     /// </summary>
     public class MenuPageTests
     {

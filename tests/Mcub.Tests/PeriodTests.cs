@@ -3,7 +3,7 @@ using Xunit;
 namespace Mcub.Tests
 {
     /// <summary>
-    /// J15: период и текущая дата (Ajax/SetPeriodAndDate, хранятся через set_val, читаются через Base.Time)
+    /// Период и текущая дата (Ajax/SetPeriodAndDate, хранятся через set_val, читаются через Base.Time)
     /// </summary>
     public class PeriodTests
     {
