@@ -3,7 +3,7 @@
 # fastcgi-mono-server4 (127.0.0.1:9000) за nginx (http://127.0.0.1:8080).
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
-web=$root/001_MCUB/src/source/Allabex.MCUB.WEB
+web=$root/001_MCUB/src/Allabex.MCUB.WEB
 run=$root/run
 mkdir -p "$run/tmp" "$run/nginx/logs"
 # сформированные отчеты и скачанные файлы - кэш данных прошлого запуска заглушки SQL Server
