@@ -87,7 +87,7 @@ namespace Allabex.MCUB
             }
             SqlCommand cmd = new SqlCommand(allscript);
             cmd.Connection = cn;
-            cmd.CommandTimeout = 100;
+            cmd.CommandTimeout = Base.Constants.commandTimeout;
             cmd.CommandType = CommandType.Text;
             da.SelectCommand = cmd;
             if (cn.State != ConnectionState.Open)
@@ -215,7 +215,7 @@ namespace Allabex.MCUB
             }
             try
             {
-                SqlHelper.ExecuteNonQuery(sqlConnection, CommandType.Text, queryString, 100);
+                SqlHelper.ExecuteNonQuery(sqlConnection, CommandType.Text, queryString, Base.Constants.commandTimeout);
             }
             catch (SqlException ex)
             {
@@ -232,7 +232,7 @@ namespace Allabex.MCUB
             try
             {
                 sqlCommand.Connection = sqlConnection;
-                sqlCommand.CommandTimeout = 100;
+                sqlCommand.CommandTimeout = Base.Constants.commandTimeout;
                 sqlCommand.ExecuteNonQuery();
 
                 return sqlCommand;
@@ -276,7 +276,7 @@ namespace Allabex.MCUB
         public static DataTable ExecuteDataTable(SqlConnection sqlConnection, string queryString)
         {
             Logger.Debug(queryString);
-            DataSet ds = SqlHelper.ExecuteDataset(sqlConnection, CommandType.Text, queryString, 100);
+            DataSet ds = SqlHelper.ExecuteDataset(sqlConnection, CommandType.Text, queryString, Base.Constants.commandTimeout);
             if (ds == null || ds.Tables.Count == 0)
             {
                 return null;
@@ -318,7 +318,7 @@ namespace Allabex.MCUB
             Logger.Debug(queryString);
             try
             {
-                return SqlHelper.ExecuteDataset(sqlConnection, CommandType.Text, queryString, 100);
+                return SqlHelper.ExecuteDataset(sqlConnection, CommandType.Text, queryString, Base.Constants.commandTimeout);
             }
             catch (SqlException ex)
             {
@@ -346,7 +346,7 @@ namespace Allabex.MCUB
             {
                 DataSet ds = new DataSet();
                 sqlCommand.Connection = sqlConnection;
-                sqlCommand.CommandTimeout = 100;
+                sqlCommand.CommandTimeout = Base.Constants.commandTimeout;
                 SqlDataAdapter adapter = new SqlDataAdapter(sqlCommand);
                 adapter.Fill(ds);
                 return ds;
@@ -414,7 +414,7 @@ namespace Allabex.MCUB
             {
                 SqlCommand cmd = new SqlCommand(queryString, sqlConnection);
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = Base.Constants.commandTimeout;
                 sqlIdr = cmd.ExecuteReader();
             }
             catch (SqlException ex)
@@ -439,7 +439,7 @@ namespace Allabex.MCUB
             {
                 SqlCommand cmd = new SqlCommand(queryString, sqlConnection);
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = Base.Constants.commandTimeout;
                 sqlIdr = cmd.ExecuteReader();
             }
             catch (SqlException ex)
@@ -528,7 +528,7 @@ namespace Allabex.MCUB
         {
             try
             {
-                return SqlHelper.ExecuteXmlReader(sqlConnection, CommandType.Text, queryString, 100);
+                return SqlHelper.ExecuteXmlReader(sqlConnection, CommandType.Text, queryString, Base.Constants.commandTimeout);
             }
             catch (SqlException ex)
             {
@@ -592,7 +592,7 @@ namespace Allabex.MCUB
             Logger.Debug(queryString);
             try
             {
-                object result = SqlHelper.ExecuteScalar(sqlConnection, CommandType.Text, queryString, 100);
+                object result = SqlHelper.ExecuteScalar(sqlConnection, CommandType.Text, queryString, Base.Constants.commandTimeout);
                 return result != null ? result.ToString() : null;
             }
             catch (SqlException ex)
@@ -612,7 +612,7 @@ namespace Allabex.MCUB
             using (SqlConnection conn = NewSqlConnection(Base.Vars.ConnectionString))
             {
                 sqlCommand.Connection = conn;
-                sqlCommand.CommandTimeout = 100;
+                sqlCommand.CommandTimeout = Base.Constants.commandTimeout;
                 object result = sqlCommand.ExecuteScalar();
                 return result != null ? result.ToString() : null;
             }

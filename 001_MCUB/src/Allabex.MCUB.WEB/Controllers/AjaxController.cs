@@ -115,7 +115,7 @@ namespace Allabex.MCUB.Controllers
 																set @orders=isnull(@orders,0)
 																set @orders=@orders+1
 																insert into mcub_module_elements([title],[type],[module_id],[orders],[height],[width],[value]) values('{0}',{2},{1},@orders,0,0,'')
-																select id from mcub_module_elements where [title]='{0}' and [type]={2} and [module_id]={1} and [orders]=@orders", SqlText(elemName), moduleID, 0));
+																select id from mcub_module_elements where [title]='{0}' and [type]={2} and [module_id]={1} and [orders]=@orders", SqlText(elemName), moduleID, (int)ModuleElementsTypes.HTML));
             return Json(result, JsonRequestBehavior.AllowGet);
         }
 

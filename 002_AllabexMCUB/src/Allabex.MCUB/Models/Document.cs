@@ -56,7 +56,7 @@ namespace Allabex.MCUB.Models
             
             var ret = new Dictionary<string, Object>();
 
-            DataSet ds = SqlCommon.ExecuteDataSet("select m.value,o.name from mcub_module_elements m, s_objects o where m.type=4 and convert(varchar,m.value)=o.code order by o.name");
+            DataSet ds = SqlCommon.ExecuteDataSet(string.Format("select m.value,o.name from mcub_module_elements m, s_objects o where m.type={0} and convert(varchar,m.value)=o.code order by o.name", (int)ModuleElementsTypes.DocumentList));
             if (ds != null && ds.Tables.Count != 0)
             {
                 foreach (DataRow r in ds.Tables[0].Rows)

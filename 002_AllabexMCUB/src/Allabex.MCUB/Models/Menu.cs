@@ -302,7 +302,7 @@ select @orders=max([orders]) from mcub_module_elements where module_id={1}
 set @orders=isnull(@orders,0)
 set @orders=@orders+1
 insert into mcub_module_elements([title],[type],[module_id],[orders],[height],[width],[value]) values('{0}',{2},{1},@orders,0,0,'')
-select id from mcub_module_elements where [title]='{0}' and [type]={2} and [module_id]={1} and [orders]=@orders", EscapeSql(elemName), moduleID, 0);
+select id from mcub_module_elements where [title]='{0}' and [type]={2} and [module_id]={1} and [orders]=@orders", EscapeSql(elemName), moduleID, (int)ModuleElementsTypes.HTML);
             string newNodeId = SqlCommon.ExecuteScalar(sql);
             return newNodeId;
         }
