@@ -508,8 +508,7 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
 		{
 			string oldtitle = SqlCommon.ExecuteScalar(string.Format("select title from mcub_modules where id={0}", SqlNumber(id)));
 			SqlCommon.ExecuteNonQuery(string.Format("update mcub_modules set title='{0}', height={1} where id={2}", SqlText(name),SqlNumber(height),SqlNumber(id)));
-			var response = oldtitle;
-			return Json(response, JsonRequestBehavior.AllowGet);
+			return Json(oldtitle, JsonRequestBehavior.AllowGet);
 		}
 
 		[ValidateInput(false)]
@@ -517,8 +516,7 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
 		{
 			string oldtitle = SqlCommon.ExecuteScalar(string.Format("select title from mcub_module_elements where id={0}", SqlNumber(id)));
 			SqlCommon.ExecuteNonQuery(string.Format("update mcub_module_elements set title='{0}', type={1}, height={2}, width={3}, server='{4}', db='{5}', value='{6}' where id={7}", SqlText(name), SqlNumber(type),SqlNumber(height),SqlNumber(width),SqlText(serv),SqlText(db),SqlText(value),SqlNumber(id)));
-			var response = oldtitle;
-			return Json(response, JsonRequestBehavior.AllowGet);
+			return Json(oldtitle, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult SaveParams(int cpType, int mainMenu, int twitter)

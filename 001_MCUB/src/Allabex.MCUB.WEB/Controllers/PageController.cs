@@ -132,8 +132,7 @@ namespace Allabex.MCUB.Controllers {
             dir = dir + "/" + color + "/" + CustomDateTime.ConvertToYMD(dt) + "/";
             Logger.Debug("Получение пути.Путь полный=" + dir);
 
-            string path = basePath;
-            result = dir + path;
+            result = dir + basePath;
             Logger.Debug("Получение пути.Путь к файлу=" + result);
             fi = new FileInfo(result);
             if (!fi.Exists) {
@@ -147,7 +146,7 @@ namespace Allabex.MCUB.Controllers {
 
                 string te = "";
                 foreach (DirectoryInfo dio in di) {
-                    fi = new FileInfo(dio.FullName + "/" + path);
+                    fi = new FileInfo(dio.FullName + "/" + basePath);
                     if (fi.Exists
                         && String.Compare(dio.Name, te) > 0
                         && String.Compare(dio.Name, CustomDateTime.ConvertToYMD(dt)) <= 0
@@ -156,7 +155,7 @@ namespace Allabex.MCUB.Controllers {
 
                 if (te != "") {
                     dir = prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "/" + color + "/" + te + "/";
-                    result = dir + path;
+                    result = dir + basePath;
                     fi = new FileInfo(result);
                 } else {
                     return "";
@@ -164,11 +163,11 @@ namespace Allabex.MCUB.Controllers {
             }
 
             try {
-                fi.CopyTo(PathProvider.MapCommonPhisical("ReportFromMap") + "/" + path, true);
-                result = PathProvider.MapCommonVirtual("ReportFromMap") + "/" + path;
+                fi.CopyTo(PathProvider.MapCommonPhisical("ReportFromMap") + "/" + basePath, true);
+                result = PathProvider.MapCommonVirtual("ReportFromMap") + "/" + basePath;
             } catch (Exception ex) {
                 result = "";
-                Logger.Error(String.Format("Ошибка копирования отчета ADE. Исходный путь:{0}. Результирующая папка:{1}", fi.FullName, PathProvider.MapPhisical("ReportFromMap") + "/" + path), ex);
+                Logger.Error(String.Format("Ошибка копирования отчета ADE. Исходный путь:{0}. Результирующая папка:{1}", fi.FullName, PathProvider.MapPhisical("ReportFromMap") + "/" + basePath), ex);
             }
             return result;
         }

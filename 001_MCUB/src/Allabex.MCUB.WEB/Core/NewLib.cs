@@ -244,8 +244,7 @@ namespace Allabex.MCUB.Core
 			Logger.Debug(string.Format("Получение данных документа старым способом:{0}", doc_code));
 			DataSet ds;
 			string query = SqlCommon.GetUserObjectPropertyValue(doc_code, "PRINT_SELECT_RECORDS_SQL", sc);
-			string[] pArr = new string[print.Split(',').Length];
-			pArr = print.Split(',');
+			string[] pArr = print.Split(',');
 			string tmp = "#table";
 			string queryIn = "";
 			SqlParameter[] links = new SqlParameter[pArr.Length];

@@ -32,13 +32,11 @@ namespace Allabex.MCUB.Core
 			#region инициализация переменных
 			//текущее время для green cashe
 			DateTime Date = Base.Time.Current;
-			int scrWidth = Base.Vars.ScrWidth;
-			int scrHeight = Base.Vars.ScrHeight;
 			string rep_date = CustomDateTime.ConvertToYMD(Date);
 
 			string name = "report" + rep_date;
-			string virtDir = PathProvider.MapVirtualRepGen(false, link.ToString());
-			string phisDir = PathProvider.MapPhisicalRepGen(false, link.ToString());
+			string virtDir = PathProvider.MapVirtualRepGen(false, link);
+			string phisDir = PathProvider.MapPhisicalRepGen(false, link);
 			#endregion инициализация переменных
 
 			ModelForPrint rm = new ModelForPrint(link, server, database, rep_date, name, virtDir, phisDir, mode, docCode);
@@ -50,8 +48,6 @@ namespace Allabex.MCUB.Core
 			}
 			FileInfo fileinfo = new FileInfo(path);
 			#endregion загрузка из кэша
-
-			DataSet dsResult = new DataSet();
 
 			if (!fileinfo.Exists || refresh || string.IsNullOrEmpty(mode))
 			{
@@ -98,20 +94,16 @@ namespace Allabex.MCUB.Core
 					/*тут основное окно и окно с кнопками*/
 					// проверяем время модификации файла, берем его, если отчет был создан ранее.
 					fileinfo = new FileInfo(path);
-					string dateMod, theTime;
-					DateTime now = System.DateTime.Now;
-					theTime = now.ToShortDateString();
-					dateMod = theTime;
+					string dateMod = DateTime.Now.ToShortDateString();
 					if (fileinfo.Exists)
 					{
-						DateTime filesDate = fileinfo.LastWriteTime;
-						dateMod = filesDate.ToShortDateString();
+						dateMod = fileinfo.LastWriteTime.ToShortDateString();
 					}
 
 					string linkPath = CreateFramesHtml(reportStringFilepath.Replace(rm.PhisPath, rm.VirtPath).Replace("\\", "/"), dateMod, rm.LinkReport, menuID);
 					#endregion создание фреймов
 
-					return (linkPath + "?link=" + link.ToString() + ((rep_date == null) ? "" : "&date=" + rep_date) + "&base=" + rm.Database).Replace("'", "\\'");
+					return (linkPath + "?link=" + link + ((rep_date == null) ? "" : "&date=" + rep_date) + "&base=" + rm.Database).Replace("'", "\\'");
 				}
 				else
 				{

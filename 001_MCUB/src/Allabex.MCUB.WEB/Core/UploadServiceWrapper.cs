@@ -46,8 +46,7 @@ namespace Allabex.MCUB.Core
                 service.Credentials = ci;
 
                 /// отправка файла на сервис
-                string relFilePath = service.UploadFile(filePath, true, false);
-                return relFilePath;
+                return service.UploadFile(filePath, true, false);
             }
         }
 
@@ -72,12 +71,11 @@ namespace Allabex.MCUB.Core
 
             CredentialInfo ci = new CredentialInfo();
 
-            string UploadServiceUrl = UploadServiceURL;
             int chunkSize = 65536;
 
 
             ci.UserName = Base.Vars.User.Name;
-            ConnectionParams cp = new ConnectionParams(UploadServiceUrl);
+            ConnectionParams cp = new ConnectionParams(UploadServiceURL);
             UploadService service = new UploadService(cp, chunkSize);
             try
             {
@@ -90,7 +88,7 @@ namespace Allabex.MCUB.Core
                         TransferFileInfo ti = service.GetFileInfo(relFilePath);
                         if (ti == null)
                         {
-                            throw new Exception(string.Format("#msg#На сервисе [{0}] не найден файл [{1}]", UploadServiceUrl, relFilePath));
+                            throw new Exception(string.Format("#msg#На сервисе [{0}] не найден файл [{1}]", UploadServiceURL, relFilePath));
                         }
 
                         /// Копируем файл с сервиса в локальную папку
@@ -98,7 +96,7 @@ namespace Allabex.MCUB.Core
                         bool res = service.DownloadFile(relFilePath, destFilePath, true, false);
                         if (!res)
                         {
-                            throw new Exception(string.Format("#msg#Не удалось скачать с сервиса [{0}] файл [{1}]", UploadServiceUrl, relFilePath));
+                            throw new Exception(string.Format("#msg#Не удалось скачать с сервиса [{0}] файл [{1}]", UploadServiceURL, relFilePath));
                         }
 
                         /// не более 100 символов вырезаем имя файла из FileData.FileName

@@ -72,8 +72,7 @@ namespace Allabex.MCUB.Models
 		{
 			DataSet ds = SqlCommon.ExecuteDataSet(string.Format("SELECT * FROM mcub_container WHERE id={0}", id));
 			DataRow dr = ds.Tables[0].Rows[0];
-			Container container = new Container(dr);
-			return container;
+			return new Container(dr);
 		}
 
 		public string GetModules() 

@@ -11,8 +11,7 @@ namespace Allabex.MCUB.Models
 		/// </summary>
 		public static string GetParam(string aObject, string objectField = "CHAR_VALUE")
 		{
-			string s=SqlCommon.GetSystemObjectPropertyValue(aObject, objectField);
-			return s;
+			return SqlCommon.GetSystemObjectPropertyValue(aObject, objectField);
 		}
 
 		/// <summary>

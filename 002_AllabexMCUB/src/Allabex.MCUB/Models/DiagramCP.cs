@@ -168,9 +168,7 @@ namespace Allabex.MCUB.Models
                 );
             }
 
-            DataSet ds = SqlCommon.ExecuteDataSet(sql);
-
-            return ds;
+            return SqlCommon.ExecuteDataSet(sql);
         }
 
         public Object GetDocValue(int Link, string Type)

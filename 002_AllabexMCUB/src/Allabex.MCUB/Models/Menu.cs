@@ -286,8 +286,7 @@ set @orders=isnull(@orders,0)
 set @orders=@orders+1
 insert into mcub_menu([title],[is_folder],[parent],[orders],[template_id]) values('{0}',1,0,@orders,1)
 select id from mcub_menu where [title]='{0}' and [is_folder]=1 and [parent]=0 and [orders]=@orders", EscapeSql(nodeName));
-            string newNodeId = SqlCommon.ExecuteScalar(sql);
-            return newNodeId;
+            return SqlCommon.ExecuteScalar(sql);
         }
         /// <summary>
         /// Создает новый элемент модуля
@@ -303,8 +302,7 @@ set @orders=isnull(@orders,0)
 set @orders=@orders+1
 insert into mcub_module_elements([title],[type],[module_id],[orders],[height],[width],[value]) values('{0}',{2},{1},@orders,0,0,'')
 select id from mcub_module_elements where [title]='{0}' and [type]={2} and [module_id]={1} and [orders]=@orders", EscapeSql(elemName), moduleID, (int)ModuleElementsTypes.HTML);
-            string newNodeId = SqlCommon.ExecuteScalar(sql);
-            return newNodeId;
+            return SqlCommon.ExecuteScalar(sql);
         }
         /// <summary>
         /// Находим ИД родительского модуля  по ИД дочернего модуля
@@ -313,8 +311,7 @@ select id from mcub_module_elements where [title]='{0}' and [type]={2} and [modu
         /// <returns>Возвращает ИД родительского модуля</returns>
         public int GetModuleIdByElemId(int elemID)
         {
-            int res = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select module_id from mcub_module_elements where id={0}", elemID)));
-            return res;
+            return Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select module_id from mcub_module_elements where id={0}", elemID)));
         }
         /// <summary>
         /// Создает новый модуль
@@ -330,8 +327,7 @@ set @orders=isnull(@orders,0)
 set @orders=@orders+1
 insert into mcub_modules([title],[height],[menu_id],[orders],[container_id]) values(@p0,0,@p1,@orders,@p2)
 select id from mcub_modules where [title]=@p0 and [menu_id]=@p1 and [container_id]=@p2 and [orders]=@orders";
-            string newNodeId = SqlCommon.ExecuteScalar(Command(sql, moduleName, menuID, contID));
-            return newNodeId;
+            return SqlCommon.ExecuteScalar(Command(sql, moduleName, menuID, contID));
         }
 
         /// <summary>

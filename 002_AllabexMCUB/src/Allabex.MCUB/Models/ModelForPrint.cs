@@ -179,7 +179,7 @@ namespace Allabex.MCUB.Models
 
 			using (var cn = SqlCommon.NewSqlConnection(Server, Database))
 			{
-				DS = NewLib.getDocData(DocCode, LinkReport.ToString(), null, null, cn);
+				DS = NewLib.getDocData(DocCode, LinkReport, null, null, cn);
 			}
 			if (DS == null || DS.Tables.Count == 0 || DS.Tables[0].Rows.Count == 0)
 			{
