@@ -51,7 +51,7 @@ namespace Allabex.MCUB.Controllers
 
 		public ActionResult DeleteMenuItem(string nodeId)
 		{
-			int IsSuccess = 0;
+			int result = 0;
 			int count = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format(@"declare @folder bit
 																declare @count int
 																select @folder=is_folder from mcub_menu where id={0}
@@ -64,32 +64,32 @@ namespace Allabex.MCUB.Controllers
 																	select @count=count(id) from mcub_menu where parent={0}
 																end
 																select @count",SqlNumber(nodeId))));
-			if (count > 0) IsSuccess = -1;
+			if (count > 0) result = -1;
 			else
 			{
 				int containerCount = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select count(id) from mcub_modules where menu_id={0}", SqlNumber(nodeId))));
-				if (containerCount > 0) IsSuccess = -2;
+				if (containerCount > 0) result = -2;
 				else
 				{
 					SqlCommon.ExecuteNonQuery(string.Format("delete from mcub_menu where [id]={0}", SqlNumber(nodeId)));
 				}
 			}
-			return Json(IsSuccess, JsonRequestBehavior.AllowGet);
+			return Json(result, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult DeleteModule(string nodeId)
 		{
-			bool IsSuccess = true;
+			bool isSuccess = true;
 			
 			int elementCount = Convert.ToInt32(SqlCommon.ExecuteScalar(string.Format("select count(id) from mcub_module_elements where module_id={0}", SqlNumber(nodeId))));
 			
-			if (elementCount > 0) IsSuccess = false;
+			if (elementCount > 0) isSuccess = false;
 			else
 			{
 				SqlCommon.ExecuteNonQuery(string.Format("delete from mcub_modules where [id]={0}", SqlNumber(nodeId)));
 			}
 
-			return Json(IsSuccess, JsonRequestBehavior.AllowGet);
+			return Json(isSuccess, JsonRequestBehavior.AllowGet);
 		}
 		public ActionResult DeleteElement(string nodeId)
 		{

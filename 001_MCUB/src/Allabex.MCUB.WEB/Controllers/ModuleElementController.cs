@@ -10,28 +10,28 @@ namespace Allabex.MCUB.Controllers
     {
         public ActionResult ControlPanelDiagram(int id)
         {
-            Models.ModuleElement ctrl = Models.ModuleElement.ById(id);
-            Models.Indicators Indications = new Models.Indicators();
-            Indications.DataRead();
-            ViewData["indicators"] = Indications;
-            return View(ctrl);
+            Models.ModuleElement moduleElement = Models.ModuleElement.ById(id);
+            Models.Indicators indicators = new Models.Indicators();
+            indicators.DataRead();
+            ViewData["indicators"] = indicators;
+            return View(moduleElement);
         }
 
         public ActionResult ControlPanelData(int id)
         {
-            Models.Indicators Indications = new Models.Indicators();
-            Indications.DataRead();
-            ViewData["indicators"] = Indications;
+            Models.Indicators indicators = new Models.Indicators();
+            indicators.DataRead();
+            ViewData["indicators"] = indicators;
 
             return View("BlockIndicatorsControl");
         }
 
         public ActionResult Report(int id, bool refresh = false)
         {
-            Models.ModuleElement ctrl = Models.ModuleElement.ById(id);
-            string repnum = ctrl.Value;
-            string server = ctrl.Server;
-            string database = ctrl.Database;
+            Models.ModuleElement moduleElement = Models.ModuleElement.ById(id);
+            string repnum = moduleElement.Value;
+            string server = moduleElement.Server;
+            string database = moduleElement.Database;
             string title = "";
             string url = ReportGenerate.Generate(repnum, server, database, refresh, id, "0", "");
             if (!url.StartsWith("*"))

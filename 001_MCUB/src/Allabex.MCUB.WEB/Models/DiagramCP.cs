@@ -93,13 +93,13 @@ DateEnd.ToString("yyyyMMdd"));
         }
 
 
-        public object GetDocValue(int Link, string Type)
+        public object GetDocValue(int Link, string Code)
         {
             if (_indicators == null) _indicators = new Indicators();
             _indicators.DateBegin = DateBegin;
             _indicators.DateEnd = InitialDate;
             System.Data.DataRow row = _indicators.GetDocument(Link);
-            return row[Type];
+            return row[Code];
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Allabex.MCUB.Models
 {
     public class Document
     {
-        public Dictionary<string, object> GetSelectedDocuments;
+        public Dictionary<string, object> SelectedDocuments;
 
         public static List<Dictionary<string, object>> GetAllowedDocuments(string server, string database, string qtype, string query)
         {
@@ -57,7 +57,7 @@ namespace Allabex.MCUB.Models
                     d.Add(String.Format("{0}", row["value"]), String.Format("{0}", row["name"]));
                 }
             }
-            GetSelectedDocuments = d;
+            SelectedDocuments = d;
         }
 
         internal static string[,] GetDocumentFields(string server, string db, string docCode)

@@ -46,10 +46,10 @@ namespace Allabex.MCUB.Core
 			{
 				if (ConfigurationManager.AppSettings != null)
 				{
-					string ReportDir = ConfigurationManager.AppSettings["reportdir"];
-					if (string.IsNullOrEmpty(ReportDir))
-						ReportDir = BaseDir + "Report";
-					return ReportDir;
+					string reportDir = ConfigurationManager.AppSettings["reportdir"];
+					if (string.IsNullOrEmpty(reportDir))
+						reportDir = BaseDir + "Report";
+					return reportDir;
 				}else
 					return null;
 			}

@@ -171,7 +171,7 @@ namespace Allabex.MCUB.Models
             return SqlCommon.ExecuteDataSet(sql);
         }
 
-        public Object GetDocValue(int Link, string Type)
+        public Object GetDocValue(int Link, string Code)
         {
             if (_indicators == null)
             {
@@ -183,7 +183,7 @@ namespace Allabex.MCUB.Models
 
             DataRow r = _indicators.GetDocument(Link);
 
-            return r[Type];
+            return r[Code];
         }
 
     }

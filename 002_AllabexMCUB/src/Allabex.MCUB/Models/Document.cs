@@ -49,7 +49,7 @@ namespace Allabex.MCUB.Models
             return list;
         }
 
-        public Dictionary<string, Object> GetSelectedDocuments;
+        public Dictionary<string, Object> SelectedDocuments;
 
         public Document()
         {
@@ -65,7 +65,7 @@ namespace Allabex.MCUB.Models
                 }
             }
 
-            this.GetSelectedDocuments = ret;
+            this.SelectedDocuments = ret;
         }
 
         public static string[,] GetDocumentFields(string server, string db, string docCode)

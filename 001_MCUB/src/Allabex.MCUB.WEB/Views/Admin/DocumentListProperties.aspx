@@ -7,7 +7,7 @@
     <p>Вид документов
         <select id="docCode" onchange="showFields()">
             <option value="">Выберите вид документов</option>
-        <% foreach (var doc in Model.GetSelectedDocuments) { %>
+        <% foreach (var doc in Model.SelectedDocuments) { %>
             <option value="<%: doc.Key %>"><%: doc.Value %></option>
         <% } %>
         </select></p>
