@@ -144,17 +144,17 @@ namespace Allabex.MCUB.Controllers {
                 if (!d.Exists) return "";
                 di = d.GetDirectories();
 
-                string te = "";
+                string lastDir = "";
                 foreach (DirectoryInfo dio in di) {
                     fi = new FileInfo(dio.FullName + "/" + basePath);
                     if (fi.Exists
-                        && String.Compare(dio.Name, te) > 0
+                        && String.Compare(dio.Name, lastDir) > 0
                         && String.Compare(dio.Name, CustomDateTime.ConvertToYMD(dt)) <= 0
-                        ) te = dio.Name;
+                        ) lastDir = dio.Name;
                 }
 
-                if (te != "") {
-                    dir = prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "/" + color + "/" + te + "/";
+                if (lastDir != "") {
+                    dir = prefix.Substring(pos1, pos2 - pos1).Trim('\\') + "/" + color + "/" + lastDir + "/";
                     result = dir + basePath;
                     fi = new FileInfo(result);
                 } else {

@@ -150,38 +150,38 @@ namespace Allabex.MCUB.Core
 		/// <returns>Первоначальная строка с подстановкой вместо имён параметров, содержащихся в ней их значений.</returns>
 		public static string replParam(string str, DataTable dt)
 		{
-			string b = str;
+			string result = str;
 			foreach (DataRow dr in dt.Rows)
 			{
 				if (dr["nastr"].ToString().Trim().ToUpper() != dr["value"].ToString().Trim().ToUpper())
 				{
-					b = replaceCsIS(b, dr["nastr"].ToString().Trim(), dr["value"].ToString().Trim());
+					result = replaceCsIS(result, dr["nastr"].ToString().Trim(), dr["value"].ToString().Trim());
 				}
 			}
-			b = replaceCsIS(b, "REPMAKER_FORMAT", "3");
-			return b;
+			result = replaceCsIS(result, "REPMAKER_FORMAT", "3");
+			return result;
 		}
 		private static string replParam(string str, DataTable dt, int mode)
 		{
-			string b = str;
+			string result = str;
 			foreach (DataRow dr in dt.Rows)
 			{
 				if (dr["nastr"].ToString().Trim().ToUpper() != dr["value"].ToString().Trim().ToUpper())
 				{
 					if (dr["ftype"].ToString().Trim() == "C")
 					{
-						b = replaceCsIS(b, "@" + dr["nastr"].ToString().Trim(), dr["nastr"].ToString().Trim());
-						b = replaceCsIS(b, "\"" + dr["nastr"].ToString().Trim() + "\"", dr["nastr"].ToString().Trim());
-						b = replaceCsIS(b, dr["nastr"].ToString().Trim(), "\"" + dr["value"].ToString().Trim() + "\"");
+						result = replaceCsIS(result, "@" + dr["nastr"].ToString().Trim(), dr["nastr"].ToString().Trim());
+						result = replaceCsIS(result, "\"" + dr["nastr"].ToString().Trim() + "\"", dr["nastr"].ToString().Trim());
+						result = replaceCsIS(result, dr["nastr"].ToString().Trim(), "\"" + dr["value"].ToString().Trim() + "\"");
 					}
 					else
 					{
-						b = replaceCsIS(b, dr["nastr"].ToString().Trim(), dr["value"].ToString().Trim());
+						result = replaceCsIS(result, dr["nastr"].ToString().Trim(), dr["value"].ToString().Trim());
 					}
 				}
 			}
-			b = replaceCsIS(b, "REPMAKER_FORMAT", "3");
-			return b;
+			result = replaceCsIS(result, "REPMAKER_FORMAT", "3");
+			return result;
 		}
 
 		public static string CalcTemplName(string repNum, string mode, string cShablon, DataTable dt, SqlConnection sc)
@@ -192,26 +192,26 @@ namespace Allabex.MCUB.Core
 			{
 				repCode = SqlCommon.ExecuteScalar(sc, string.Format("select code from s_objects where link=(select object from object_var where link={0})", repNum));
 			}
-			string ss = SqlCommon.GetUserObjectPropertyValue(repCode, "NASTR_XL_USER_SHABLON", sc);
-			if (ss == "") ss = SqlCommon.GetUserObjectPropertyValue(repCode, "NASTR_XL_SHABLON", sc);
+			string shablon = SqlCommon.GetUserObjectPropertyValue(repCode, "NASTR_XL_USER_SHABLON", sc);
+			if (shablon == "") shablon = SqlCommon.GetUserObjectPropertyValue(repCode, "NASTR_XL_SHABLON", sc);
 
 			if (!string.IsNullOrEmpty(cShablon))
 			{
-				ss = cShablon;
+				shablon = cShablon;
 			}
-			if (ss == "")
+			if (shablon == "")
 			{
 				if (mode!=null)
 				{
-					ss = getTemplName(repNum, sc);
-					if (ss == "")
+					shablon = getTemplName(repNum, sc);
+					if (shablon == "")
 					{
 						Logger.Error("Не указан шаблон печати документа:" + repCode + "(" + repCode + ")");
 						return null;
 					}
-					string s = replParam(ss, dt, 1);
-					s = s.Replace("@", "");
-					sTempl = CalcFormula.CalculateString(null, s.Replace(';', ',').Replace(".t.", "ИСТИНА").Replace(".T.", "ИСТИНА").Replace(".f.", "ЛОЖЬ").Replace(".F.", "ЛОЖЬ"));
+					string formula = replParam(shablon, dt, 1);
+					formula = formula.Replace("@", "");
+					sTempl = CalcFormula.CalculateString(null, formula.Replace(';', ',').Replace(".t.", "ИСТИНА").Replace(".T.", "ИСТИНА").Replace(".f.", "ЛОЖЬ").Replace(".F.", "ЛОЖЬ"));
 					if (sTempl.ToLower().IndexOf(".xlt") == -1) { sTempl = sTempl + ".xlt"; }
 				}
 				else
@@ -222,7 +222,7 @@ namespace Allabex.MCUB.Core
 			}
 			else
 			{
-				sTempl = ss;
+				sTempl = shablon;
 				if (sTempl.ToLower().IndexOf(".xlt") == -1) { sTempl = sTempl + ".xlt"; }
 			}
 			return sTempl;
@@ -245,17 +245,17 @@ namespace Allabex.MCUB.Core
 			DataSet ds;
 			string query = SqlCommon.GetUserObjectPropertyValue(doc_code, "PRINT_SELECT_RECORDS_SQL", sc);
 			string[] pArr = print.Split(',');
-			string tmp = "#table";
+			string tempTable = "#table";
 			string queryIn = "";
 			SqlParameter[] links = new SqlParameter[pArr.Length];
 			int i = 0;
 			foreach (string p in pArr)
 			{
 				i++;
-				queryIn += string.Format("INSERT INTO {0} (link,REC_ORDER) VALUES(@link{1},{1})\r\n", tmp, i.ToString());
+				queryIn += string.Format("INSERT INTO {0} (link,REC_ORDER) VALUES(@link{1},{1})\r\n", tempTable, i);
 				links[i - 1] = new SqlParameter("@link" + i, p);
 			}
-			query = query.Replace("[m.TempTable]", tmp);
+			query = query.Replace("[m.TempTable]", tempTable);
 			if (!query.Trim().ToLower().StartsWith("create") && !query.Trim().ToLower().StartsWith("select ") && !query.Trim().ToLower().StartsWith("declare ") && !query.Trim().ToLower().StartsWith("execute ") && !query.Trim().ToLower().StartsWith("exec "))
 			{
 				query = "exec " + query;
@@ -264,7 +264,7 @@ namespace Allabex.MCUB.Core
 					query = query + ", " + nMode;
 				}
 			}
-			query = string.Format("CREATE TABLE {0}(link int, REC_ORDER int)\r\n", tmp) + queryIn + query + string.Format("\r\n DROP TABLE {0}", tmp);
+			query = string.Format("CREATE TABLE {0}(link int, REC_ORDER int)\r\n", tempTable) + queryIn + query + string.Format("\r\n DROP TABLE {0}", tempTable);
 			query = query.Replace("\"", "''");
 			ds = SqlCommon.GetDS(query, sc, links);
 			if (ds != null)

@@ -152,9 +152,9 @@ namespace Allabex.MCUB.Core
         /// <returns></returns>
         public static string ConvertToYMDP(string date, DF df)
         {
-            string STR = ConvertToYMD(date, df);
-            if (STR.Length == 8) STR = STR.Substring(0, 4) + '.' + STR.Substring(4, 2) + '.' + STR.Substring(6);
-            return STR;
+            string result = ConvertToYMD(date, df);
+            if (result.Length == 8) result = result.Substring(0, 4) + '.' + result.Substring(4, 2) + '.' + result.Substring(6);
+            return result;
         }
         #endregion
 

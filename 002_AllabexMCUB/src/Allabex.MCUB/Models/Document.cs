@@ -171,9 +171,9 @@ namespace Allabex.MCUB.Models
         public static void SaveDocListProps(string fields,string docCode)
         {
         // void метод - только сохраняет переданные параметры.
-            string[] mas = fields.Split(',');
+            string[] fieldCodes = fields.Split(',');
             SqlCommon.ExecuteNonQuery(string.Format("delete from mcubDocFields where docCode='{0}'", (docCode ?? "").Replace("'", "''")));
-            foreach (string field in mas)
+            foreach (string field in fieldCodes)
             {
                 SqlCommon.ExecuteNonQuery(string.Format("insert into mcubDocFields(docCode,Field)values('{0}','{1}')", (docCode ?? "").Replace("'", "''"), field.Replace("'", "''")));
             }
