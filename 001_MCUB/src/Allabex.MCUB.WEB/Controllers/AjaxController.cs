@@ -552,8 +552,8 @@ update mcub_menu set title='{0}', is_folder={1},img='{2}',template_id={3} where 
 		public ActionResult GetDocSources(int MenuId, int DocId)
 		{
 			//найти меню среди меню пользователя
-			var mi = ModuleElement.ById(MenuId);
-			if (mi == null) throw new ArgumentException("Меню с таким ID не существует", "MenuId");
+			var element = ModuleElement.ById(MenuId);
+			if (element == null) throw new ArgumentException("Меню с таким ID не существует", "MenuId");
 
 			var sources = new DocSources(MenuId); 
 			return Json(sources.GetList(DocId), JsonRequestBehavior.AllowGet);

@@ -38,12 +38,12 @@ namespace Allabex.MCUB.Controllers
             HttpCookie cookie = new HttpCookie("mcub_loginname", user);
             cookie.Expires = DateTime.Now.AddMonths(2);
             Response.SetCookie(cookie);
-            HttpCookie cookie1 = new HttpCookie("mcub_scrwidth", ScrWidth);
-            cookie1.Expires = DateTime.Now.AddMonths(2);
-            Response.SetCookie(cookie1);
-            HttpCookie cookie2 = new HttpCookie("mcub_scrheight", ScrHeight);
-            cookie2.Expires = DateTime.Now.AddMonths(2);
-            Response.SetCookie(cookie2);
+            HttpCookie widthCookie = new HttpCookie("mcub_scrwidth", ScrWidth);
+            widthCookie.Expires = DateTime.Now.AddMonths(2);
+            Response.SetCookie(widthCookie);
+            HttpCookie heightCookie = new HttpCookie("mcub_scrheight", ScrHeight);
+            heightCookie.Expires = DateTime.Now.AddMonths(2);
+            Response.SetCookie(heightCookie);
 
             return RedirectToAction("Index", "Page");
         }

@@ -208,7 +208,7 @@ namespace Allabex.MCUB.Core
 		/// <summary>
 		/// Метод создания файлов с фреймовой структурой для отчетов
 		/// </summary>
-		private static string CreateFramesHtml(string filename, string date1, string link, int meID)
+		private static string CreateFramesHtml(string filename, string date, string link, int meID)
 		{
 			string text = string.Format(
 @"<html>
@@ -229,7 +229,7 @@ function refreshFrame()
 	}}
 </style>
 <br/><span name='lblDate' id='lblDate'>&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Отчет сформирован {2}&nbsp;|&nbsp;</span>
-<a href='javascript:refreshFrame()'>Обновить</a></body></html>", Base.Vars.BaseAppPath, meID, date1);
+<a href='javascript:refreshFrame()'>Обновить</a></body></html>", Base.Vars.BaseAppPath, meID, date);
 
 			string scrWidth = Base.Vars.ScrWidth.ToString();
 			FileInfo info = new FileInfo(

@@ -10,10 +10,10 @@ namespace Allabex.MCUB.Models
 {
     public class DWH
     {
-        public Diagram GetDiagram(ModuleElement module)
+        public Diagram GetDiagram(ModuleElement moduleElement)
         {
-            string connString = SqlCommon.getConnString(module.Server, module.Database);
-            var sp = new StringParams(module.Value);
+            string connString = SqlCommon.getConnString(moduleElement.Server, moduleElement.Database);
+            var sp = new StringParams(moduleElement.Value);
             string spName = sp.dict["sp"];
             if (!Regex.IsMatch(spName, @"^[\w\.\[\]]+$"))
                 throw new Exception("Некорректное имя хранимой процедуры");
@@ -40,7 +40,7 @@ namespace Allabex.MCUB.Models
             resDiagram.Title = title;
             resDiagram.ColumnColor = sp.dict["color"];
             resDiagram.AxisYoffset = sp.dict["xAxis-labels-y"];
-            resDiagram.ContainerName = "me_" + module.Id;
+            resDiagram.ContainerName = "me_" + moduleElement.Id;
             resDiagram.AxisXTitle = xAxisTitle;
             resDiagram.AxisYTitle = yAxisTitle;
             var table = new DiagramTable();

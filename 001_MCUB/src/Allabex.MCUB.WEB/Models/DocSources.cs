@@ -10,10 +10,10 @@ namespace Allabex.MCUB.Models
 
         public DocSources(int moduleElementId)
         {
-            var module = ModuleElement.ById(moduleElementId);
-            if (module == null) throw new System.ArgumentException("Элемент модуля с таким ID не существует", "moduleElementId");
-            Server = module.Server;
-            Database = module.Database;
+            var element = ModuleElement.ById(moduleElementId);
+            if (element == null) throw new System.ArgumentException("Элемент модуля с таким ID не существует", "moduleElementId");
+            Server = element.Server;
+            Database = element.Database;
         }
 
 

@@ -57,8 +57,8 @@ DateEnd.ToString("yyyyMMdd"),
         public DataRow GetDocument(int Link)
         {
             // Получаю общий список документов
-            IEnumerable<DataRow> ds = GetDocumentList();
-            DataRow dr = ds.Where(x => (int)x["link"] == Link).FirstOrDefault();
+            IEnumerable<DataRow> documents = GetDocumentList();
+            DataRow dr = documents.Where(x => (int)x["link"] == Link).FirstOrDefault();
             if (dr == null)
             {
                 Logger.Error(String.Format("При получение документа {0} произошла ошибка.", Link));
@@ -74,17 +74,17 @@ DateEnd.ToString("yyyyMMdd"),
         public DataTable GetControlPanelTable()
         {
             // Список документов
-            IEnumerable<DataRow> ds = GetDocumentList();
-            if (ds == null || ds.Count() == 0)
+            IEnumerable<DataRow> documents = GetDocumentList();
+            if (documents == null || documents.Count() == 0)
             {
                 Logger.Error("Не удалось получить документы для расчета. Проверьте правильность настройки типа контрольной панели");
                 return null;
             }
 
-            DataRow CurrentDocument = ds.First();
+            DataRow CurrentDocument = documents.First();
             DataRow LastDocument;
-            if (ds.Count() > 1)
-                LastDocument = ds.ElementAt(1);
+            if (documents.Count() > 1)
+                LastDocument = documents.ElementAt(1);
             else
                 LastDocument = CurrentDocument;
 
@@ -141,19 +141,19 @@ DateEnd.ToString("yyyyMMdd"),
             DataCreated = DateTime.Now;
 
             // Список документов
-            IEnumerable<DataRow> ds = GetDocumentList();
-            if (ds == null || ds.Count() == 0)
+            IEnumerable<DataRow> documents = GetDocumentList();
+            if (documents == null || documents.Count() == 0)
             {
                 Logger.Error("Не удалось получить документы для расчета. Проверьте правильность настройки типа контрольной панели");
                 return false;
             }
 
-            DateTime CurrentDate = Convert.ToDateTime(ds.First()["date"]);
+            DateTime CurrentDate = Convert.ToDateTime(documents.First()["date"]);
             DateTime EndDate = CurrentDate.AddDays(-7);
             
             Date = CurrentDate;
 
-            foreach (DataRow dr in ds)
+            foreach (DataRow dr in documents)
             {
                 DateTime DocumentDate = Convert.ToDateTime(dr["date"]);
                 if (DocumentDate < EndDate) break;

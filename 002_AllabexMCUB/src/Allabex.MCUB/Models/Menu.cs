@@ -381,23 +381,23 @@ select id from mcub_modules where [title]=@p0 and [menu_id]=@p1 and [container_i
             if (cssClass.Contains("typeModule"))
             {
                 string moduleID = menuID.Length > 6 ? menuID.Substring(6) : menuID;
-                int fnp = oldParent.IndexOf("_");
-                int tnp = newParent.IndexOf("_");
-                string oldMenuID = fnp > -1 ? oldParent.Substring(fnp + 1) : oldParent;
-                string oldContID = fnp > -1 ? oldParent.Substring(2, fnp - 2) : oldParent;
-                string newMenuID = tnp > -1 ? newParent.Substring(tnp + 1) : newParent;
-                string newContID = tnp > -1 ? newParent.Substring(2, tnp - 2) : newParent;
+                int oldIdx = oldParent.IndexOf("_");
+                int newIdx = newParent.IndexOf("_");
+                string oldContID = oldIdx > -1 ? oldParent.Substring(oldIdx + 1) : oldParent;
+                string oldMenuID = oldIdx > -1 ? oldParent.Substring(2, oldIdx - 2) : oldParent;
+                string newContID = newIdx > -1 ? newParent.Substring(newIdx + 1) : newParent;
+                string newMenuID = newIdx > -1 ? newParent.Substring(2, newIdx - 2) : newParent;
                 string shiftedModuleID = shiftedNodeID.Length > 6 ? shiftedNodeID.Substring(6) : shiftedNodeID;
 
                 if (shiftedModuleID != "-1")
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=[orders] from mcub_modules where [id]=@p0 update mcub_modules set [orders] = [orders] + 1 where menu_id=@p1 and container_id=@p2 and [orders]>=@orders select @orders", shiftedModuleID, newContID, newMenuID)));
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=[orders] from mcub_modules where [id]=@p0 update mcub_modules set [orders] = [orders] + 1 where menu_id=@p1 and container_id=@p2 and [orders]>=@orders select @orders", shiftedModuleID, newMenuID, newContID)));
                 }
                 else
                 {
-                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=max([orders]) from mcub_modules where menu_id=@p0 and container_id=@p1 select isnull(@orders,0)", newContID, newMenuID))) + 1;
+                    newOrder = Convert.ToInt32(SqlCommon.ExecuteScalar(Command("declare @orders int select @orders=max([orders]) from mcub_modules where menu_id=@p0 and container_id=@p1 select isnull(@orders,0)", newMenuID, newContID))) + 1;
                 }
-                SqlCommon.ExecuteSQLCommand(Command("update mcub_modules set [menu_id]=@p0,[container_id]=@p1,[orders]=@p2 where [id]=@p3", newContID, newMenuID, newOrder, moduleID));
+                SqlCommon.ExecuteSQLCommand(Command("update mcub_modules set [menu_id]=@p0,[container_id]=@p1,[orders]=@p2 where [id]=@p3", newMenuID, newContID, newOrder, moduleID));
                 result = true;
             }
             return result;
